@@ -1,0 +1,6 @@
+namespace AppBase.ImageExt
+{
+    class OrderImage
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Base
+{
+    public enum ELogType
+    {
+        Debug,
+        Info,
+        Warning,
+        Exception,
+        Error
+    }
+}

@@ -1,0 +1,8 @@
+namespace Base
+{
+    public interface ILooper
+    {
+        bool IsFinished { get; }
+        void Breathe(int interval);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Base.Http
+
+{
+    public enum EHttpMethod
+    {
+        GET,
+        POST,
+        DELETE,
+        OPTION
+    }
+}

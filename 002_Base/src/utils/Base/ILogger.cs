@@ -1,0 +1,7 @@
+namespace Base
+{
+    public interface ILogger
+    {
+        void Print(ELogType logType, string log);
+    }
+}
