@@ -110,7 +110,7 @@ namespace AppBase.Common
 		}
 
 
-		public static bool ContainsWord(string str, params string[] words)
+		public static bool ContainsWord(this string str, params string[] words)
 		{
 			return !string.IsNullOrEmpty(FindWord(str, words));
 		}
@@ -161,7 +161,7 @@ namespace AppBase.Common
 			return repeatCount >= partRepeat || repeatCount == str1.Length || repeatCount == str2.Length;
 		}
 
-		public static int Utf8Length(string str)
+		public static int Utf8Length(this string str)
 		{
 			if (string.IsNullOrEmpty(str))
 				return 0;

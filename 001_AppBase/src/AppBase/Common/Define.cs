@@ -1,5 +1,7 @@
 namespace AppBase.Common
 {
+    using System.Threading.Tasks;
+
     public static class Define
     {
         static Define()
@@ -8,5 +10,15 @@ namespace AppBase.Common
         }
 
         public static string vip_key_six { get; private set; }
+
+        public static Task EmptyTask()
+        {
+            return Task.FromResult(0);
+        }
+
+        public static Task<T> EmptyTask<T>(T result)
+        {
+            return Task.FromResult(result);
+        }
     }
 }

@@ -132,8 +132,7 @@ namespace AppBase.Common
             {
                 if (_programFolder == null)
                 {
-                    _programFolder = AppDomain.CurrentDomain.BaseDirectory;
-                    _programFolder = _programFolder.Substring(0, _programFolder.Length - 1);
+                    _programFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
                 }
                 return _programFolder;
             }

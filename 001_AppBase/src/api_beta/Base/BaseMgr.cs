@@ -26,7 +26,7 @@ namespace AppBase
 
 		public void Breathe(int interval)
 		{
-			Timer.Instance.Breathe(interval);
+			GlobalTimer.Instance.Breathe(interval);
 			LoopDriver.Instance.Breathe(interval);
 		}
 

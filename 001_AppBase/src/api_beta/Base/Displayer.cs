@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using AppBase.CefExt;
+using AppBase.Common;
 using Base;
 
 namespace AppBase

@@ -13,7 +13,7 @@ namespace Logic.Api
 			var j_res = j_obj["mall_info_get_response"];
 			var r = new MallPlatInfo
 			{
-				account = Mall.Account,
+				account = Mall.MallAccount,
 				mall_id = j_res["mall_id"].Value<string>(),
 				nick_name = j_res["mall_name"].Value<string>(),
 				merchant_type = j_res["merchant_type"].Value<int>()

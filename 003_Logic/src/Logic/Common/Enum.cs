@@ -1,5 +1,11 @@
 namespace Logic.Common
 {
+	//开放平台上注册的应用, Token属于哪个应用
+	public enum EApiId
+	{
+		Unknown = 0,
+		Default = 1,
+	}
 	public enum ELoginState
 	{
 		Login_Un,

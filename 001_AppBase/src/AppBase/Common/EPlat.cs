@@ -1,0 +1,13 @@
+namespace AppBase.Common
+{
+    public enum EPlat
+    {
+        Unknown,
+        PinDD,
+        TaoBao,
+        I688,
+        Alimama,
+        DuoDuo,
+        WeiDian,
+    }
+}
