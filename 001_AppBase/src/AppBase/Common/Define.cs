@@ -7,9 +7,12 @@ namespace AppBase.Common
         static Define()
         {
             vip_key_six = "YOUR_VIP_KEY";
+            vip_url_six = "https://api.vip-item-data.invalid/pdd/goods";
         }
 
         public static string vip_key_six { get; private set; }
+
+        public static string vip_url_six { get; private set; }
 
         public static Task EmptyTask()
         {
