@@ -114,6 +114,7 @@ static partial class Site
     {
         PinDD();
         Vip();
+        Taobao();
     }
 
     public static string ToJson(JsonNode node) => node == null ? "null" : node.ToJsonString(Options);

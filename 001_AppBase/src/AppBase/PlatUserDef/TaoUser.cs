@@ -57,7 +57,7 @@ namespace AppBase.PlatUserDef
             }
 
             long time = TimeTool.CurrentTimeStamp_MS;
-            string signSource = string.Format("{0}{1}{2}{3}", _m_h5_time, time, appKey, data);
+            string signSource = string.Format("{0}&{1}&{2}&{3}", _m_h5_time, time, appKey, data);
             string sign = Encrypter.md5(signSource).ToLower();
 
             string signedUrl = string.Format("{0}&t={1}&sign={2}", url, time, sign);

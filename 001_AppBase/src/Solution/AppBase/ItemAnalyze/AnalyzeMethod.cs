@@ -79,7 +79,7 @@ namespace AppBase.ItemAnalyze
             Plat = plat;
         }
 
-        private PlatUser User => PlatUserExt.GetMgr(Plat)?.CurrentUser;
+        public PlatUser User => PlatUserExt.GetMgr(Plat)?.CurrentUser;
 
         protected override LightHttp CreateHttp(string url)
         {
