@@ -1,5 +1,6 @@
 // Taobao's H5 API host (h5api.m.taobao.com): mtop.taobao.detail.getdetail / getdesc 6.0 as jsonp, from the world's
-// "taobao". Signed calls need the _m_h5_tk token cookie, the sign md5(token&t&appKey&data) and a session (cookie2).
+// "taobao", and the item pages. Signed calls need the _m_h5_tk token cookie and the sign md5(token&t&appKey&data);
+// a buyer's own APIs also need a session (cookie2).
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -11,6 +12,41 @@ static partial class Site
     static void Taobao()
     {
         Handlers["h5api.m.taobao.com"] = ctx => ctx.Request.Path.StartsWithSegments("/h5") ? Mtop(ctx) : NotFound(ctx);
+        Handlers["h5.m.taobao.com"] = ctx => ctx.Request.Path == "/awp/core/detail.htm" ? TaoItemPage(ctx) : NotFound(ctx);
+        Handlers["item.taobao.com"] = ctx => ctx.Request.Path == "/item.htm" ? TaoItemPage(ctx) : NotFound(ctx);
+    }
+
+    const string AppKey = "12574478";
+
+    /// <summary>The item page: its scripts call the detail and description APIs, signed as the page's own script signs them.</summary>
+    static Task TaoItemPage(HttpContext ctx)
+    {
+        string id = ctx.Request.Query["id"];
+        var item = World.At("taobao", "items", id);
+        if (item == null)
+            return Html(ctx, "淘宝网", "<p>宝贝不存在</p>");
+        string token = (ctx.Request.Cookies["_m_h5_tk"] ?? "").Split('_')[0];
+        if ((long?)World.At("taobao", "tokens", token) is not long expiry || expiry < DateTimeOffset.UtcNow.ToUnixTimeMilliseconds())
+            token = IssueToken(ctx);
+        string Script(string api, string callback, string data)
+        {
+            long t = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            string src = $"https://h5api.m.taobao.com/h5/{api}/6.0/?jsv=2.4.8&appKey={AppKey}&api={api}&v=6.0&type=jsonp&dataType=jsonp&callback={callback}&t={t}"
+                + $"&sign={Md5($"{token}&{t}&{AppKey}&{data}")}&data={Uri.EscapeDataString(data)}";
+            return $"<script src=\"{System.Net.WebUtility.HtmlEncode(src)}\"></script>";
+        }
+        return Html(ctx, Str(item, "title") + "-淘宝网", Script("mtop.taobao.detail.getdetail", "mtopjsonp1", $"{{\"itemNumId\":\"{id}\"}}")
+            + "\n" + Script("mtop.taobao.detail.getdesc", "mtopjsonp2", $"{{\"id\":\"{id}\",\"f\":\"desc_{id}\"}}"));
+    }
+
+    static string IssueToken(HttpContext ctx)
+    {
+        string token = Guid.NewGuid().ToString("N");
+        long expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds();
+        World.Merge(new JsonObject { ["taobao"] = new JsonObject { ["tokens"] = new JsonObject { [token] = expiry } } });
+        ctx.Response.Headers.Append("Set-Cookie", $"_m_h5_tk={token}_{expiry}; Domain=.taobao.com; Path=/");
+        ctx.Response.Headers.Append("Set-Cookie", $"_m_h5_tk_enc={Md5(token)}; Domain=.taobao.com; Path=/");
+        return token;
     }
 
     static Task NotFound(HttpContext ctx)
@@ -38,7 +74,7 @@ static partial class Site
             if (Md5($"{token}&{q["t"]}&{q["appKey"]}&{q["data"]}") != q["sign"])
                 return Jsonp(ctx, callback, api, "FAIL_SYS_ILLEGAL_ACCESS::非法请求", null);
             account = World.SessionAccount(ctx, "taobao", TaoSession);
-            if (account == null)
+            if (account == null && !api.StartsWith("mtop.taobao.detail."))
                 return Jsonp(ctx, callback, api, "FAIL_SYS_SESSION_EXPIRED::SESSION失效", null);
         }
         else if (Bool(World.At("taobao"), "punish_unsigned"))
@@ -69,14 +105,7 @@ static partial class Site
     /// <summary>A jsonp answer; a token failure sets a fresh token cookie.</summary>
     static Task Jsonp(HttpContext ctx, string callback, string api, string ret, JsonNode data, bool freshToken = false)
     {
-        if (freshToken)
-        {
-            string token = Guid.NewGuid().ToString("N");
-            long expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds();
-            World.Merge(new JsonObject { ["taobao"] = new JsonObject { ["tokens"] = new JsonObject { [token] = expiry } } });
-            ctx.Response.Headers.Append("Set-Cookie", $"_m_h5_tk={token}_{expiry}; Domain=.taobao.com; Path=/");
-            ctx.Response.Headers.Append("Set-Cookie", $"_m_h5_tk_enc={Md5(token)}; Domain=.taobao.com; Path=/");
-        }
+        if (freshToken) IssueToken(ctx);
         var answer = new JsonObject { ["api"] = api, ["v"] = "6.0", ["ret"] = new JsonArray(ret), ["data"] = data ?? new JsonObject() };
         ctx.Response.ContentType = "application/javascript; charset=utf-8";
         return ctx.Response.WriteAsync($"{callback}({ToJson(answer)})");

@@ -1,6 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using AppBase.CefExt;
 using AppBase.Common;
 using AppBase.PlatItemDef;
 using AppBase.PlatUserDef;
@@ -69,11 +69,53 @@ namespace AppBase.ItemAnalyze
         }
     }
 
+    /// <summary>
+    /// 浏览器打开商品页面, 截取页面调用的详情接口(及描述接口)结果
+    /// </summary>
     public class AnalyzeTask_TaoBao_Cef : AnalyzeTask_Base
     {
-        protected override Task<TRetInfo<PlatItem>> Analyze()
+        public int TimeLimit = 30 * 1000;
+        public int WaitAfterLoad = 3 * 1000;
+
+        protected override async Task<TRetInfo<PlatItem>> Analyze()
         {
-            throw new NotImplementedException("issue 5: Embedded browser");
+            var detail = new TaskCompletionSource<string>();
+            var desc = new TaskCompletionSource<string>();
+            var loaded = new TaskCompletionSource<bool>();
+            CefBrowser browser = AnalyzeMethod.CreateBrowser(PlatTool.ItemToLink(EPlat.TaoBao, TargetItemId, true));
+            browser.HookResLoaded("mtop.taobao.detail.getdetail", (b, url, content) => detail.TrySetResult(content));
+            browser.HookResLoaded("mtop.taobao.detail.getdesc", (b, url, content) => desc.TrySetResult(content));
+            browser.OnFrameLoadEnd += (b, e) => loaded.TrySetResult(true);
+            Progress("商品分析: 浏览器打开商品页面");
+            browser.Open(true, false);
+            try
+            {
+                Task limit = Task.WhenAny(Task.Delay(TimeLimit), WaitAfter(loaded.Task));
+                if (await Task.WhenAny(detail.Task, limit) != detail.Task)
+                {
+                    return "商品分析: 浏览器没有取得商品数据";
+                }
+                TRetInfo<PlatItem> ret = ItemParserTaoBao.ParseH5(detail.Task.Result);
+                if (!ret || !NeedDetail)
+                {
+                    return ret;
+                }
+                if (await Task.WhenAny(desc.Task, limit) != desc.Task)
+                {
+                    return "商品分析: 浏览器没有取得商品描述";
+                }
+                return ItemParserTaoBao.ParseDetail_Model_6_0(desc.Task.Result, ret.Result);
+            }
+            finally
+            {
+                browser.Shutdown();
+            }
+        }
+
+        private async Task WaitAfter(Task loaded)
+        {
+            await loaded;
+            await Task.Delay(WaitAfterLoad);
         }
     }
 
