@@ -115,6 +115,7 @@ static partial class Site
         PinDD();
         Vip();
         Taobao();
+        I688();
     }
 
     public static string ToJson(JsonNode node) => node == null ? "null" : node.ToJsonString(Options);

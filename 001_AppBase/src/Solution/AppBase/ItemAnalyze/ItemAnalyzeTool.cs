@@ -66,7 +66,7 @@ namespace AppBase.ItemAnalyze
 
         public static AnalyzeTask_Base CreateTask_1688(string itemId, EAnalyzeMethod_1688 method = EAnalyzeMethod_1688.Buyer, bool manualFix = false, bool needDetail = true)
         {
-            AnalyzeTask_Base task = new AnalyzeTask_TaoBao_H5
+            AnalyzeTask_Base task = new AnalyzeTask_1688_H5
             {
                 TargetItemId = itemId,
                 ManualFix = manualFix,
