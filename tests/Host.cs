@@ -76,6 +76,28 @@ namespace Tests
                 throw new TimeoutException("test body did not end in " + timeoutMs + " ms");
             await done.Task;
         }
+
+        /// <summary>Waits (on the UI thread) until a condition holds.</summary>
+        public static async Task Until(Func<bool> condition, int timeoutMs = 20000)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > timeoutMs) throw new TimeoutException("condition not met in " + timeoutMs + " ms");
+                await Task.Delay(20);
+            }
+        }
+
+        /// <summary>The next browser the library opens through the Displayer, once it has loaded its first page.</summary>
+        public static async Task<CefBrowser> NextBrowser(Action open)
+        {
+            int before = Instance.Displayer.Browsers.Count;
+            open();
+            await Until(() => Instance.Displayer.Browsers.Count > before);
+            var browser = Instance.Displayer.Browsers[Instance.Displayer.Browsers.Count - 1];
+            await Until(() => Instance.Displayer.Loaded[browser].Count > 0);
+            return browser;
+        }
     }
 
     /// <summary>Shows browsers in a form and keeps the messages.</summary>
@@ -83,9 +105,12 @@ namespace Tests
     {
         public readonly List<string> Messages = new List<string>();
         public readonly List<CefBrowser> Browsers = new List<CefBrowser>();
+        public readonly Dictionary<CefBrowser, List<string>> Loaded = new Dictionary<CefBrowser, List<string>>();
 
         public override void ShowBrowser(CefBrowser browser, bool large, bool statusBar)
         {
+            Loaded[browser] = new List<string>();
+            browser.OnFrameLoadEnd += (b, e) => Loaded[b].Add(e.Url);
             var form = new Form { Width = large ? 1200 : 480, Height = 800, ShowInTaskbar = false };
             browser.Dock = DockStyle.Fill;
             form.Controls.Add(browser);

@@ -14,6 +14,16 @@ static partial class Site
                 case "/goods.html":
                     await PinGoodsPage(ctx);
                     break;
+                case "/login.html":
+                    await Html(ctx, "登录", "<input id=\"user-mobile\"/><input id=\"input-password\" type=\"password\"/>");
+                    break;
+                case "/proxy/api/login_mobile":
+                    await PinLogin(ctx);
+                    break;
+                case "/personal.html":
+                case "/personal_profile.html":
+                    await PinPersonal(ctx, ctx.Request.Path == "/personal_profile.html");
+                    break;
                 default:
                     ctx.Response.StatusCode = 404;
                     break;

@@ -116,6 +116,7 @@ static partial class Site
         Vip();
         Taobao();
         I688();
+        Accounts();
     }
 
     public static string ToJson(JsonNode node) => node == null ? "null" : node.ToJsonString(Options);

@@ -100,7 +100,9 @@ namespace AppBase.DataBase
         /// <returns>Cookie表</returns>
         public async Task<TCookies> QueryCookies(PlatUser user)
         {
-            return null;
+            var sql = "select cookie from platuser where account=@account";
+            var cookieEnt = await SqliteHelper.ExecuteScalarAsync<string>(Connection,sql,new SQLiteParameter("@account",GetUniqueKey(user)));
+            return TCookies.FromEnt(cookieEnt);
         }
 
         /// <summary>
