@@ -99,8 +99,37 @@ static partial class Site
         }
     }
 
-    static Task TaoUserApi(HttpContext ctx, string callback, string api, JsonNode data, JsonObject account) =>
-        Jsonp(ctx, callback, api, "FAIL_SYS_API_NOT_FOUNDED::请求API不存在", null);
+    /// <summary>The buyer's own APIs: the address book (data.returnValue is JSON text, as the buyer's pages read it).</summary>
+    static Task TaoUserApi(HttpContext ctx, string callback, string api, JsonNode data, JsonObject account)
+    {
+        if (account["addresses"] is not JsonArray book) account["addresses"] = book = new JsonArray();
+        JsonObject Returned(JsonNode value) => new JsonObject { ["returnValue"] = ToJson(value) };
+        void Fill(JsonNode address)
+        {
+            foreach (var key in new[] { "fullName", "mobile", "province", "city", "area", "town", "addressDetail", "divisionCode", "townDivisionCode" })
+                address[key] = data[key]?.DeepClone();
+            if (Bool(data, "defaultDeliverAddress"))
+                foreach (var other in book) other["defaultAddress"] = other == address;
+        }
+        switch (api)
+        {
+            case "mtop.taobao.mbis.getDeliverAddrList":
+                return Jsonp(ctx, callback, api, "SUCCESS::调用成功", Returned(book));
+            case "mtop.taobao.mbis.updateDeliverAddress":
+                var address = book.FirstOrDefault(a => Str(a, "deliverId") == Str(data, "deliverId"));
+                if (address == null)
+                    return Jsonp(ctx, callback, api, "FAIL_BIZ_ADDRESS_NOT_EXIST::地址不存在", null);
+                Fill(address);
+                return Jsonp(ctx, callback, api, "SUCCESS::调用成功", Returned(true));
+            case "mtop.taobao.mbis.insertDeliverAddress":
+                var added = new JsonObject { ["deliverId"] = (10000000 + book.Count + 1).ToString(), ["defaultAddress"] = book.Count == 0 };
+                book.Add(added);
+                Fill(added);
+                return Jsonp(ctx, callback, api, "SUCCESS::调用成功", Returned(new JsonObject { ["deliverId"] = Str(added, "deliverId") }));
+            default:
+                return Jsonp(ctx, callback, api, "FAIL_SYS_API_NOT_FOUNDED::请求API不存在", null);
+        }
+    }
 
     /// <summary>A jsonp answer; a token failure sets a fresh token cookie.</summary>
     static Task Jsonp(HttpContext ctx, string callback, string api, string ret, JsonNode data, bool freshToken = false)
