@@ -58,11 +58,11 @@ namespace Tests
 
         class Try : TaskRetInfo<int>
         {
-            public int Value, Delay = 10;
+            public int Value, Wait = 10;
             public bool Interrupted;
             protected override async void DoStart()
             {
-                await Task.Delay(Delay);
+                await Task.Delay(Wait);
                 if (Value > 0) Success(Value); else Fail("no");
             }
             protected override void DoInterrupt() => Interrupted = true;
@@ -128,7 +128,7 @@ namespace Tests
         public Task SelectorTakesFirstSuccess() => Host.Run(async () =>
         {
             var selector = new TaskPoolSelector<int> { ParalCount = 3 };
-            var tries = new[] { new Try { Value = 0 }, new Try { Value = 5, Delay = 50 }, new Try { Value = 9, Delay = 2000 } };
+            var tries = new[] { new Try { Value = 0 }, new Try { Value = 5, Wait = 50 }, new Try { Value = 9, Wait = 2000 } };
             foreach (var t in tries) selector.AddTaskRet(t);
             await selector.AwaitDrive();
             Assert.True(selector.RetInfo.Success);

@@ -8,7 +8,7 @@ static partial class Site
     static void I688()
     {
         Handlers["m.1688.com"] = ctx => ctx.Request.Path.StartsWithSegments("/offer") ? OfferPage(ctx) : NotFound(ctx);
-        Handlers["cbu01.alicdn.com"] = ctx => ctx.Request.Path.StartsWithSegments("/desc") ? OfferDesc(ctx) : NotFound(ctx);
+        Handlers["cbu01.alicdn.com"] = ctx => ctx.Request.Path.StartsWithSegments("/desc") ? OfferDesc(ctx) : Image(ctx);
     }
 
     static string OfferId(HttpContext ctx) => Path.GetFileNameWithoutExtension(ctx.Request.Path.Value);

@@ -117,6 +117,7 @@ static partial class Site
         Taobao();
         I688();
         Accounts();
+        Images();
     }
 
     public static string ToJson(JsonNode node) => node == null ? "null" : node.ToJsonString(Options);

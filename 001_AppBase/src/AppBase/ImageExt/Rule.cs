@@ -162,12 +162,26 @@ namespace AppBase.ImageExt
 
         public async Task SquareToMin()
         {
-
+            int side = Math.Min(Image.Width, Image.Height);
+            var square = new Bitmap(side, side);
+            using (var g = Graphics.FromImage(square))
+            {
+                var from = new Rectangle((Image.Width - side) / 2, (Image.Height - side) / 2, side, side);
+                g.DrawImage(Image, new Rectangle(0, 0, side, side), from, GraphicsUnit.Pixel);
+            }
+            Image = square;
         }
 
         public async Task SquareToMax()
         {
-
+            int side = Math.Max(Image.Width, Image.Height);
+            var square = new Bitmap(side, side);
+            using (var g = Graphics.FromImage(square))
+            {
+                g.Clear(Color.White);
+                g.DrawImage(Image, (side - Image.Width) / 2, (side - Image.Height) / 2, Image.Width, Image.Height);
+            }
+            Image = square;
         }
 
         public async Task<bool> ApplyRule(ImageRule rule)
