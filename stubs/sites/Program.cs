@@ -118,6 +118,7 @@ static partial class Site
         I688();
         Accounts();
         Images();
+        OpenPlatform();
     }
 
     public static string ToJson(JsonNode node) => node == null ? "null" : node.ToJsonString(Options);
