@@ -157,22 +157,35 @@ namespace Tests
         });
 
         [Fact]
-        public Task SavedUserIsCheckedAndCurrentInTheNextStart() => Host.Run(async () =>
+        public Task SavedUsersAreCheckedAndCurrentInTheNextStart() => Host.Run(async () =>
         {
-            Sites.Merge("{\"pindd\":{\"accounts\":{\"13800000001\":{\"sessions\":[\"pdd-token-7\"]}}}}");
-            var user = new PinUser("13800000001");
+            Sites.Merge("{\"pindd\":{\"accounts\":{\"13800000001\":{\"sessions\":[\"s-pdd\"]}}},\"taobao\":{\"accounts\":{\"tb_buyer_01\":{\"sessions\":[\"s-tb\"]}}},"
+                + "\"i688\":{\"accounts\":{\"ali_buyer_01\":{\"sessions\":[\"s-ali\"]}}}}");
+            PlatUser Saved(PlatUser user, string domain, params string[] cookies)
+            {
+                var jar = new TCookies();
+                for (int i = 0; i < cookies.Length; i += 2)
+                    jar.SetCookie(new TCookie { Name = cookies[i], Value = cookies[i + 1], Domain = domain, Path = "/" });
+                user.ResetCookies(jar);
+                return user;
+            }
+            var users = new[]
+            {
+                Saved(new PinUser("13800000001"), ".yangkeduo.com", "PDDAccessToken", "s-pdd"),
+                Saved(new TaoUser("tb_buyer_01"), ".taobao.com", "_nk_", "tb_buyer_01", "cookie2", "s-tb"),
+                Saved(new I688User("ali_buyer_01"), ".1688.com", "cookie2", "s-ali"),
+                Saved(new TaoUser("tb_lost"), ".taobao.com", "_nk_", "tb_lost", "cookie2", "gone"),
+            };
             try
             {
-                var cookies = new TCookies();
-                cookies.SetCookie(new TCookie { Name = "PDDAccessToken", Value = "pdd-token-7", Domain = ".yangkeduo.com", Path = "/" });
-                user.ResetCookies(cookies);
-                Assert.True(await DbWorker.PlatUserDB.SaveCookie(user));
-                string current = await Task.Run(() => NextRun.CurrentUserAfterStart(EPlat.PinDD, 20000));
-                Assert.Equal("13800000001", current);
+                foreach (var user in users) Assert.True(await DbWorker.PlatUserDB.SaveCookie(user));
+                var plats = new[] { EPlat.PinDD, EPlat.TaoBao, EPlat.I688 };
+                string[] current = await Task.Run(() => NextRun.CurrentUsersAfterStart(plats, 30000));
+                Assert.Equal(new[] { "13800000001", "tb_buyer_01", "ali_buyer_01" }, current);
             }
             finally
             {
-                await DbWorker.PlatUserDB.DeleteUser(user);
+                foreach (var user in users) await DbWorker.PlatUserDB.DeleteUser(user);
                 Sites.Reset();
             }
         });

@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// The program's next start, in a fresh AppDomain (fresh statics, the same local database): a single-thread loop
-    /// does the host's part (BaseMgr.Init/Start/Enter, then Breathe) until the platform has a logged-in current user.
+    /// does the host's part (BaseMgr.Init/Start/Enter, then Breathe) until each platform asked for has a logged-in current user.
     /// </summary>
     public class NextRun : MarshalByRefObject
     {
@@ -21,16 +21,17 @@ namespace Tests
             public override void Send(SendOrPostCallback d, object state) => d(state);
         }
 
-        public static string CurrentUserAfterStart(EPlat plat, int timeoutMs)
+        /// <summary>The logged-in current user of each platform after the next start (null where there is none by the time limit).</summary>
+        public static string[] CurrentUsersAfterStart(EPlat[] plats, int timeoutMs)
         {
             var domain = AppDomain.CreateDomain("next-run", null, AppDomain.CurrentDomain.SetupInformation);
             var run = (NextRun)domain.CreateInstanceAndUnwrap(typeof(NextRun).Assembly.FullName, typeof(NextRun).FullName);
-            return run.Start(plat, timeoutMs);
+            return run.Start(plats, timeoutMs);
         }
 
-        public string Start(EPlat plat, int timeoutMs)
+        public string[] Start(EPlat[] plats, int timeoutMs)
         {
-            string current = null;
+            var current = new string[plats.Length];
             var thread = new Thread(() =>
             {
                 var pump = new Pump();
@@ -44,12 +45,12 @@ namespace Tests
                     Action work;
                     while (pump.Work.TryTake(out work)) work();
                     BaseMgr.Instance.Breathe(Host.Interval);
-                    var user = PlatUserExt.GetMgr(plat).CurrentUser;
-                    if (user != null && user.IsLogin)
+                    for (int i = 0; i < plats.Length; i++)
                     {
-                        current = user.Account;
-                        return;
+                        var user = PlatUserExt.GetMgr(plats[i]).CurrentUser;
+                        current[i] = user != null && user.IsLogin ? user.Account : null;
                     }
+                    if (Array.TrueForAll(current, a => a != null)) return;
                     Thread.Sleep(Host.Interval);
                 }
             });

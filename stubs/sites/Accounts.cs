@@ -59,13 +59,15 @@ static partial class Site
     static void SetCookie(HttpContext ctx, string name, string value, string domain) =>
         ctx.Response.Headers.Append("Set-Cookie", $"{name}={value}; Domain={domain}; Path=/");
 
+    static Task LoginForm(HttpContext ctx, string title, bool failed) => Html(ctx, title, (failed ? "<p class=\"error\">账号名或登录密码不正确</p>" : "")
+        + "<form method=\"post\"><input id=\"fm-login-id\" name=\"loginId\"/><input id=\"fm-login-password\" name=\"password\" type=\"password\"/></form>");
+
     static async Task TaoLogin(HttpContext ctx)
     {
         string name = await CheckPassword(ctx, "taobao", "loginId", "password");
         if (string.IsNullOrEmpty(name))
         {
-            await Html(ctx, "淘宝网 - 淘！我喜欢", (name == "" ? "<p class=\"error\">账号名或登录密码不正确</p>" : "")
-                + "<form method=\"post\"><input id=\"fm-login-id\" name=\"loginId\"/><input id=\"fm-login-password\" name=\"password\" type=\"password\"/></form>");
+            await LoginForm(ctx, "淘宝网 - 淘！我喜欢", name == "");
             return;
         }
         SetCookie(ctx, "_nk_", Uri.EscapeDataString(name), ".taobao.com");
@@ -79,8 +81,7 @@ static partial class Site
         string name = await CheckPassword(ctx, "i688", "loginId", "password");
         if (string.IsNullOrEmpty(name))
         {
-            await Html(ctx, "登录 - 阿里巴巴", (name == "" ? "<p class=\"error\">账号名或登录密码不正确</p>" : "")
-                + "<form method=\"post\"><input id=\"fm-login-id\" name=\"loginId\"/><input id=\"fm-login-password\" name=\"password\" type=\"password\"/></form>");
+            await LoginForm(ctx, "登录 - 阿里巴巴", name == "");
             return;
         }
         SetCookie(ctx, AliSession, NewSession("i688", name), ".1688.com");
