@@ -93,9 +93,10 @@ namespace Tests
                 cookies.SetCookie(new TCookie { Name = "token", Value = "xyz", Domain = "127.0.0.1", Path = "/" });
                 CefCookie.SetCookieContainer(rcPath, cookies);
 
-                async Task<CefBrowser> Visit()
+                async Task<CefBrowser> Visit(TCookies own = null)
                 {
-                    var browser = new CefBrowser(site.Url + "page", rcPath);
+                    var browser = own == null ? new CefBrowser(site.Url + "page", rcPath) : new CefBrowser(site.Url + "page", true);
+                    if (own != null) browser.SetCookieContainer(own);
                     var loaded = new TaskCompletionSource<bool>();
                     browser.OnFrameLoadEnd += (b, e) => loaded.TrySetResult(true);
                     browser.Open();
@@ -113,6 +114,11 @@ namespace Tests
                 site.Requests.Clear();
                 await Visit();
                 Assert.Null(site.Requests[0].Headers["Cookie"]);
+
+                site.Requests.Clear();
+                var individual = await Visit(cookies);
+                Assert.Equal("token=xyz", site.Requests[0].Headers["Cookie"]);
+                Assert.Equal("xyz", (await individual.GetAllCookies()).GetValue("token"));
             }
         });
 
