@@ -131,6 +131,7 @@ namespace Tests
             TaoUserMgr.Instance.AddUser(nobody);
             TaoUserMgr.Instance.SwitchUser(nobody.Account);
             var steps = new List<string>();
+            int browsers = Host.Instance.Displayer.Browsers.Count;
             try
             {
                 var ret = await ItemAnalyzeTool.AnalyzeTaoBaoItem("600001", needDetail: true, onProgress: s => steps.Add(s));
@@ -139,7 +140,7 @@ namespace Tests
                 Assert.Equal(4, ret.Result.SkuProducts.Count);
                 Assert.Equal(2, ret.Result.DetailUrls.Count);
                 Assert.Contains("商品分析: 浏览器打开商品页面", steps);
-                Assert.Empty(Host.Instance.Displayer.Browsers);
+                Assert.Equal(browsers, Host.Instance.Displayer.Browsers.Count);
             }
             finally
             {

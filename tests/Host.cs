@@ -35,6 +35,7 @@ namespace Tests
                     SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                     CefBrowser.Invoker = Form;
                     AppBase.Displayer.Instance = Displayer = new TestDisplayer();
+                    System.IO.File.Delete(AppBase.Common.UtilFolder.LocalDB + "/platuser.db");
                     BaseMgr.Instance.Init();
                     BaseMgr.Instance.Start();
                     BaseMgr.Instance.Enter();

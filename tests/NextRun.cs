@@ -40,17 +40,22 @@ namespace Tests
                 BaseMgr.Instance.Start();
                 BaseMgr.Instance.Enter();
                 var clock = Stopwatch.StartNew();
-                while (clock.ElapsedMilliseconds < timeoutMs)
+                var idle = Stopwatch.StartNew();
+                // until every platform has its user and the start's own work (reading the database) is done
+                while (clock.ElapsedMilliseconds < timeoutMs && (!Array.TrueForAll(current, a => a != null) || idle.ElapsedMilliseconds < 500))
                 {
                     Action work;
-                    while (pump.Work.TryTake(out work)) work();
+                    while (pump.Work.TryTake(out work))
+                    {
+                        work();
+                        idle.Restart();
+                    }
                     BaseMgr.Instance.Breathe(Host.Interval);
                     for (int i = 0; i < plats.Length; i++)
                     {
                         var user = PlatUserExt.GetMgr(plats[i]).CurrentUser;
                         current[i] = user != null && user.IsLogin ? user.Account : null;
                     }
-                    if (Array.TrueForAll(current, a => a != null)) return;
                     Thread.Sleep(Host.Interval);
                 }
             });
