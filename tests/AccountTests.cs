@@ -109,9 +109,7 @@ namespace Tests
             var lost = new PinUser("13900000002");
             try
             {
-                var cookies = new TCookies();
-                cookies.SetCookie(new TCookie { Name = "PDDAccessToken", Value = "pdd-token-9", Domain = ".yangkeduo.com", Path = "/" });
-                good.ResetCookies(cookies);
+                Buyers.WithCookies(good, ".yangkeduo.com", "PDDAccessToken", "pdd-token-9");
                 Assert.True(await DbWorker.PlatUserDB.SaveCookie(good));
                 good.ResetCookies(new TCookies());
                 await good.CheckOnline();
@@ -161,20 +159,12 @@ namespace Tests
         {
             Sites.Merge("{\"pindd\":{\"accounts\":{\"13800000001\":{\"sessions\":[\"s-pdd\"]}}},\"taobao\":{\"accounts\":{\"tb_buyer_01\":{\"sessions\":[\"s-tb\"]}}},"
                 + "\"i688\":{\"accounts\":{\"ali_buyer_01\":{\"sessions\":[\"s-ali\"]}}}}");
-            PlatUser Saved(PlatUser user, string domain, params string[] cookies)
+            var users = new PlatUser[]
             {
-                var jar = new TCookies();
-                for (int i = 0; i < cookies.Length; i += 2)
-                    jar.SetCookie(new TCookie { Name = cookies[i], Value = cookies[i + 1], Domain = domain, Path = "/" });
-                user.ResetCookies(jar);
-                return user;
-            }
-            var users = new[]
-            {
-                Saved(new PinUser("13800000001"), ".yangkeduo.com", "PDDAccessToken", "s-pdd"),
-                Saved(new TaoUser("tb_buyer_01"), ".taobao.com", "_nk_", "tb_buyer_01", "cookie2", "s-tb"),
-                Saved(new I688User("ali_buyer_01"), ".1688.com", "cookie2", "s-ali"),
-                Saved(new TaoUser("tb_lost"), ".taobao.com", "_nk_", "tb_lost", "cookie2", "gone"),
+                Buyers.WithCookies(new PinUser("13800000001"), ".yangkeduo.com", "PDDAccessToken", "s-pdd"),
+                Buyers.WithCookies(new TaoUser("tb_buyer_01"), ".taobao.com", "_nk_", "tb_buyer_01", "cookie2", "s-tb"),
+                Buyers.WithCookies(new I688User("ali_buyer_01"), ".1688.com", "cookie2", "s-ali"),
+                Buyers.WithCookies(new TaoUser("tb_lost"), ".taobao.com", "_nk_", "tb_lost", "cookie2", "gone"),
             };
             try
             {

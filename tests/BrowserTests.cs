@@ -126,10 +126,7 @@ namespace Tests
         public Task ChainFallsBackToTheBrowser() => Host.Run(async () =>
         {
             Sites.Merge("{\"taobao\":{\"punish_unsigned\":true}}");
-            var nobody = new TaoUser("tb_nobody");
-            nobody.SetIsLogin(true);
-            TaoUserMgr.Instance.AddUser(nobody);
-            TaoUserMgr.Instance.SwitchUser(nobody.Account);
+            var nobody = Buyers.Current(new TaoUser("tb_nobody"));
             var steps = new List<string>();
             int browsers = Host.Instance.Displayer.Browsers.Count;
             try

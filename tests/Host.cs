@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using AppBase;
 using AppBase.CefExt;
+using AppBase.PlatUserDef;
+using Base;
 using Xunit;
 
 namespace Tests
@@ -132,6 +134,30 @@ namespace Tests
         public override void MessageWarn(string tips) => Messages.Add(tips);
         public override void MessageError(string tips) => Messages.Add(tips);
         public override void MessageBoxOk(string title, string message) => Messages.Add(title + ": " + message);
+    }
+
+    /// <summary>Buyer accounts as a finished login leaves them.</summary>
+    public static class Buyers
+    {
+        /// <summary>Gives the user cookies of one domain: name, value, name, value...</summary>
+        public static T WithCookies<T>(T user, string domain, params string[] cookies) where T : PlatUser
+        {
+            var jar = new TCookies();
+            for (int i = 0; i < cookies.Length; i += 2)
+                jar.SetCookie(new TCookie { Name = cookies[i], Value = cookies[i + 1], Domain = domain, Path = "/" });
+            user.ResetCookies(jar);
+            return user;
+        }
+
+        /// <summary>Makes the user logged in and current in its platform's manager.</summary>
+        public static T Current<T>(T user) where T : PlatUser
+        {
+            user.SetIsLogin(true);
+            var mgr = PlatUserExt.GetMgr(user.Plat);
+            mgr.AddUser(user);
+            mgr.SwitchUser(user.Account);
+            return user;
+        }
     }
 
     [CollectionDefinition("Host", DisableParallelization = true)]

@@ -47,13 +47,9 @@ namespace Tests
             try
             {
                 Assert.False(await ItemAnalyzeTool.Analyze1688Item("700001", EAnalyzeMethod_1688.Default));
-                var cookies = new TCookies();
-                cookies.SetCookie(new TCookie { Name = "cookie2", Value = "ali-session-1", Domain = ".1688.com", Path = "/" });
-                cookies.SetCookie(new TCookie { Name = "cookie2", Value = "someone-else", Domain = ".taobao.com", Path = "/" });
-                user.ResetCookies(cookies);
-                user.SetIsLogin(true);
-                I688UserMgr.Instance.AddUser(user);
-                I688UserMgr.Instance.SwitchUser(user.Account);
+                Buyers.WithCookies(user, ".1688.com", "cookie2", "ali-session-1");
+                user.Cookies.SetCookie(new TCookie { Name = "cookie2", Value = "someone-else", Domain = ".taobao.com", Path = "/" });
+                Buyers.Current(user);
                 var ret = await ItemAnalyzeTool.Analyze1688Item("700001");
                 Assert.True(ret, ret.Message);
                 AssertWorldOffer(ret.Result);

@@ -64,12 +64,7 @@ namespace Tests
                 Assert.False(anonymous);
                 Assert.Contains("验证页面", anonymous.Message);
 
-                var cookies = new TCookies();
-                cookies.SetCookie(new TCookie { Name = "PDDAccessToken", Value = "pdd-token-1", Domain = ".yangkeduo.com", Path = "/" });
-                user.ResetCookies(cookies);
-                user.SetIsLogin(true);
-                PinUserMgr.Instance.AddUser(user);
-                PinUserMgr.Instance.SwitchUser(user.Account);
+                Buyers.Current(Buyers.WithCookies(user, ".yangkeduo.com", "PDDAccessToken", "pdd-token-1"));
                 Assert.Same(user, PinUserMgr.Instance.CurrentUser);
 
                 var ret = await ItemAnalyzeTool.AnalyzePinDDItem("100001", EAnalyzeMethod_PinDD.Buyer);

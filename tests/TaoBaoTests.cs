@@ -15,16 +15,8 @@ namespace Tests
         internal static TaoUser LoggedInBuyer(string token = "tb-token-1", long tokenExpiry = 4102444800000)
         {
             Sites.Merge("{\"taobao\":{\"accounts\":{\"tb_buyer_01\":{\"sessions\":[\"tb-session-1\"]}},\"tokens\":{\"" + token + "\":" + tokenExpiry + "}}}");
-            var user = new TaoUser("tb_buyer_01");
-            var cookies = new TCookies();
-            cookies.SetCookie(new TCookie { Name = "_nk_", Value = "tb_buyer_01", Domain = ".taobao.com", Path = "/" });
-            cookies.SetCookie(new TCookie { Name = "cookie2", Value = "tb-session-1", Domain = ".taobao.com", Path = "/" });
-            cookies.SetCookie(new TCookie { Name = "_m_h5_tk", Value = token + "_" + tokenExpiry, Domain = ".taobao.com", Path = "/" });
-            user.ResetCookies(cookies);
-            user.SetIsLogin(true);
-            TaoUserMgr.Instance.AddUser(user);
-            TaoUserMgr.Instance.SwitchUser(user.Account);
-            return user;
+            return Buyers.Current(Buyers.WithCookies(new TaoUser("tb_buyer_01"), ".taobao.com",
+                "_nk_", "tb_buyer_01", "cookie2", "tb-session-1", "_m_h5_tk", token + "_" + tokenExpiry));
         }
 
         static void AssertWorldItem(PlatItem item)
