@@ -107,6 +107,10 @@ namespace Tests
             var mgr = PinUserMgr.Instance;
             var good = new PinUser("13800000001");
             var lost = new PinUser("13900000002");
+            var seen = new System.Collections.Generic.List<string>();
+            System.Action<PlatUser> onLogin = u => seen.Add(u.Account + " login " + u.IsLogin), onDelete = u => seen.Add(u.Account + " deleted");
+            PlatUserExt.OnLoginState += onLogin;
+            PlatUserExt.OnDeleteUser += onDelete;
             try
             {
                 Buyers.WithCookies(good, ".yangkeduo.com", "PDDAccessToken", "pdd-token-9");
@@ -117,6 +121,7 @@ namespace Tests
                 Assert.Equal("pdd-token-9", good.Cookies.GetValue("PDDAccessToken"));
                 await lost.CheckOnline();
                 Assert.False(lost.IsLogin);
+                Assert.Equal(new[] { "13800000001 login True", "13900000002 login False" }, seen);
 
                 Assert.True(mgr.AddUser(good));
                 Assert.False(mgr.AddUser(new PinUser("13800000001")));
@@ -145,9 +150,12 @@ namespace Tests
                 Assert.True(await mgr.DeleteUser(good.Account));
                 Assert.Null(mgr.GetUser(good.Account));
                 Assert.False((await DbWorker.PlatUserDB.QueryCookies(good)).HasCookie);
+                Assert.Equal("13800000001 deleted", seen.Last());
             }
             finally
             {
+                PlatUserExt.OnLoginState -= onLogin;
+                PlatUserExt.OnDeleteUser -= onDelete;
                 await mgr.DeleteUser(good.Account);
                 await mgr.DeleteUser(lost.Account);
                 Sites.Reset();

@@ -36,6 +36,12 @@ namespace Tests
             Assert.True(item.IsOnSale);
         }
 
+        static void AssertWorldDetail(PlatItem item)
+        {
+            Assert.Equal(new[] { "https://img.alicdn.com/i/600001/detail1.png", "https://img.alicdn.com/i/600001/detail2.png" }, item.DetailUrls);
+            Assert.Equal("手工釉下彩, 微波炉可用", item.Description);
+        }
+
         [Fact]
         public Task AnalyzesThroughTheUnsignedApi() => Host.Run(async () =>
         {
@@ -43,6 +49,10 @@ namespace Tests
             Assert.True(ret, ret.Message);
             AssertWorldItem(ret.Result);
             Assert.Empty(ret.Result.DetailUrls);
+
+            ret = await ItemAnalyzeTool.AnalyzeTaoBaoItem("600001", needDetail: true);
+            Assert.True(ret, ret.Message);
+            AssertWorldDetail(ret.Result);
         });
 
         [Fact]
@@ -55,8 +65,7 @@ namespace Tests
                 var ret = await ItemAnalyzeTool.AnalyzeTaoBaoItem("600001", needDetail: true);
                 Assert.True(ret, ret.Message);
                 AssertWorldItem(ret.Result);
-                Assert.Equal(new[] { "https://img.alicdn.com/i/600001/detail1.png", "https://img.alicdn.com/i/600001/detail2.png" }, ret.Result.DetailUrls);
-                Assert.Equal("手工釉下彩, 微波炉可用", ret.Result.Description);
+                AssertWorldDetail(ret.Result);
             }
             finally
             {

@@ -141,6 +141,13 @@ namespace Tests
             await none.AwaitDrive();
             Assert.False(none.RetInfo);
             Assert.Equal("全部失败", none.RetInfo.Message);
+
+            // a success inside DoStart ends the pool before it is running: the natural finish keeps it
+            var instant = new TaskPoolSelector<int>();
+            instant.AddTaskRet(new Try { Value = 3, Wait = 0 });
+            await instant.AwaitDrive();
+            Assert.True(instant.RetInfo, instant.RetInfo.Message);
+            Assert.Equal(3, instant.RetInfo.Result);
         });
 
         [Fact]

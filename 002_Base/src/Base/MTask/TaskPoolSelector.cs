@@ -21,7 +21,7 @@ namespace Base.MTask
         }
         private void OnNaturalFinish(TaskPool pool)
         {
-            RetInfo = "全部失败";
+            if (!RetInfo) RetInfo = "全部失败";
         }
     }
 }

@@ -44,7 +44,7 @@ namespace AppBase.ItemAnalyze
                 ManualFix = manualFix,
                 NeedDetail = needDetail,
             };
-            AnalyzeTask_Base task_hack = new AnalyzeTask_Hack() { TargetItemId = itemId };
+            AnalyzeTask_Base task_hack = new AnalyzeTask_Hack() { TargetItemId = itemId, NeedDetail = needDetail };
             AnalyzeTask_Base task_h5 = new AnalyzeTask_TaoBao_H5()
             {
                 TargetItemId = itemId,

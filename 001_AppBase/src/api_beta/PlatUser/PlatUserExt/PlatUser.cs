@@ -47,6 +47,7 @@ namespace AppBase.PlatUserDef
 		public void SetIsLogin(bool b)
 		{
 			IsLogin = b;
+			PlatUserExt.OnLoginState?.Invoke(this);
 		}
 
 		public virtual LightHttp CreateHttp(string url)

@@ -49,6 +49,7 @@ namespace AppBase.PlatUserDef
 				return false;
 			}
 			AllUsers.Remove(u);
+			PlatUserExt.OnDeleteUser?.Invoke(u);
 			bool ret = await DbWorker.PlatUserDB.DeleteUser(u);
 			return ret;
 		}
