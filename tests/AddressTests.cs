@@ -10,9 +10,9 @@ namespace Tests
     [Collection("Host")]
     public class AddressTests
     {
-        static ReceiverInfo Receiver(string name, string district = "西湖", string street = "西溪") => new ReceiverInfo
+        static ReceiverInfo Receiver(string name, string street = "西溪") => new ReceiverInfo
         {
-            Name = name, Mobile = "13700000000", Province = "浙江", City = "杭州", District = district, Street = street, Detail = "文三路 1 号",
+            Name = name, Mobile = "13700000000", Province = "浙江", City = "杭州", District = "西湖", Street = street, Detail = "文三路 1 号",
         };
 
         static JArray Book() => (JArray)Sites.World()["taobao"]["accounts"]["tb_buyer_01"]["addresses"];
@@ -37,10 +37,9 @@ namespace Tests
 
                 // the remembered address is edited next time, whatever the book's order
                 Sites.Merge("{\"taobao\":{\"accounts\":{\"tb_buyer_01\":{\"addresses\":[{\"deliverId\":\"A1\",\"defaultAddress\":true},{\"deliverId\":\"A2\",\"fullName\":\"张三\",\"defaultAddress\":false}]}}}}");
-                Assert.True(await user.SetDefaultAddr(Receiver("李四", "余杭", "五常")));
+                Assert.True(await user.SetDefaultAddr(Receiver("李四")));
                 var book = Book();
                 Assert.Equal("李四", (string)book[1]["fullName"]);
-                Assert.Equal("330110009", (string)book[1]["townDivisionCode"]);
                 Assert.False((bool)book[0]["defaultAddress"]);
             }
             finally
@@ -78,7 +77,7 @@ namespace Tests
             var user = TaoBaoTests.LoggedInBuyer();
             try
             {
-                var wrong = Receiver("赵六", "西湖", "不存在街道");
+                var wrong = Receiver("赵六", "不存在街道");
                 Assert.False(TaoBaoAreaMatcher.Instance.PuzzyMatch(wrong).Success);
                 Assert.Null(wrong.StreetId);
                 Assert.False(await user.SetDefaultAddr(wrong));

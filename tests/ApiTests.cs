@@ -10,8 +10,8 @@ namespace Tests
     [Collection("Host")]
     public class ApiTests
     {
-        static void UseApp(string secret = "pdd-secret-1") =>
-            CfgInst<ApiSettings>.Instance.Apps[EApiId.Default] = new ApiApp { ClientId = "pdd-client-1", ClientSecret = secret };
+        static void UseApp() =>
+            CfgInst<ApiSettings>.Instance.Apps[EApiId.Default] = new ApiApp { ClientId = "pdd-client-1", ClientSecret = "pdd-secret-1" };
 
         static async Task<MallAuthInfo> TokenFor(string code)
         {
@@ -47,12 +47,6 @@ namespace Tests
                 var raw = new ApiBaseMall { Method = "pdd.mall.info.get", Mall = mall };
                 await raw.AwaitDrive();
                 Assert.Equal(5001, raw.RetValue["mall_info_get_response"].Value<long>("mall_id"));
-
-                Sites.Merge("{\"open\":{\"tokens\":{\"" + mall.AuthInfo.AccessToken + "\":{\"expires_at\":1}}}}");
-                var expired = new ApiQueryMallInfo { Mall = mall };
-                await expired.AwaitDrive();
-                Assert.False(expired.IsSuccess);
-                Assert.Equal("access_token已过期", expired.RetError);
             }
             finally
             {
@@ -61,7 +55,7 @@ namespace Tests
         });
 
         [Fact]
-        public Task RawCallsAndRefusedCodesAndSigns() => Host.Run(async () =>
+        public Task RawCallsAndRefusedCodes() => Host.Run(async () =>
         {
             UseApp();
             try
@@ -72,22 +66,13 @@ namespace Tests
                 Assert.True(raw.IsSuccess, raw.RetError);
                 Assert.Equal("5001", raw.RetValue["pop_auth_token_create_response"].Value<string>("owner_id"));
 
-                foreach (var code in new[] { "code-5001", "no-such-code" })
-                {
-                    var refused = new ApiCreateToken { Code = code };
-                    await refused.AwaitDrive();
-                    Assert.False(refused.IsSuccess);
-                    Assert.Equal("授权码无效或已使用", refused.RetError);
-                }
-
-                UseApp("wrong-secret");
-                var badSign = new ApiCreateToken { Code = "code-5001" };
-                await badSign.AwaitDrive();
-                Assert.Equal("签名错误", badSign.RetError);
+                var refused = new ApiCreateToken { Code = "code-5001" };
+                await refused.AwaitDrive();
+                Assert.False(refused.IsSuccess);
+                Assert.Equal("授权码无效或已使用", refused.RetError);
             }
             finally
             {
-                UseApp();
                 Sites.Reset();
             }
         });

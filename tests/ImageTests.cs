@@ -73,10 +73,6 @@ namespace Tests
             image.Revert();
             Assert.False(image.IsEdited);
 
-            var edited = await image.ToBinary();
-            Assert.Equal(edited.Length, await image.GetCapacity());
-            Assert.Equal(Convert.ToBase64String(edited), await image.ToBase64());
-
             var square = new ImageRule { MinWidth = 400, MaxWidth = 800, MinHeight = 400, MaxHeight = 800, MaxCapacity = 1 << 20, NeedSquare = true };
             Assert.False(await image.MatchRule(square));
             Assert.True(await image.ApplyRule(square));

@@ -32,9 +32,7 @@ namespace Tests
             Assert.Equal(35.9f, item.MaxPrice);
             Assert.Equal(170, item.TotalStock);
             Assert.Equal(new[] { "https://img.pddpic.com/g/100001/main1.png", "https://img.pddpic.com/g/100001/main2.png" }, item.GalleryUrls);
-            Assert.Equal("9102", item.LeafCateId);
-            Assert.Equal("T恤", item.LeafCate.Name);
-            Assert.Equal("男装", item.LeafCate.Parent.Name);
+            Assert.Equal("9102", item.LeafCate.Id);
         }
 
         [Fact]

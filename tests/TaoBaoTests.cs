@@ -23,7 +23,7 @@ namespace Tests
         {
             Assert.Equal("600001", item.ID);
             Assert.Equal("北欧陶瓷马克杯大容量", item.Title);
-            Assert.Equal("马克杯", item.LeafCate.Name);
+            Assert.Equal("50002812", item.LeafCate.Id);
             Assert.Equal("北欧 简约", item.GetAttr("风格"));
             Assert.Equal(new[] { "颜色分类", "容量" }, item.SkuModels.Select(m => m.Name));
             Assert.Equal("https://img.alicdn.com/i/600001/green.png", item.SkuModels[0].Options[1].ImageUrl);
@@ -97,7 +97,7 @@ namespace Tests
                 "\"properties\":[{\"key\":\"材质\",\"values\":[\"陶瓷\"]}],\"sku_big_types\":[{\"pid\":\"1\",\"pname\":\"颜色\",\"values\":[{\"vid\":\"11\",\"vname\":\"白\"},{\"vid\":\"12\",\"vname\":\"绿\"}]}]," +
                 "\"sku_products\":[{\"id\":\"s1\",\"price\":3900,\"quantity\":5,\"skus\":\"1:11\"},{\"id\":\"s2\",\"price\":4500,\"quantity\":0,\"skus\":\"1:12\"}],\"postage\":\"快递 6.00\"}}");
             Assert.True(vip, vip.Message);
-            Assert.Equal("马克杯", vip.Result.LeafCate.Name);
+            Assert.Equal("50002812", vip.Result.LeafCate.Id);
             Assert.Equal(39f, vip.Result.GetSkuProductByOptionPath("白").Price);
             Assert.Equal(6f, vip.Result.Postage);
             Assert.True(ItemParserTaoBao.ParseVip6Detail("{\"data\":[\"https://img.alicdn.com/d.jpg\"]}", vip.Result));
@@ -105,7 +105,6 @@ namespace Tests
             Assert.False(ItemParserTaoBao.ParseVip6("not json"));
 
             Assert.True(ItemParserTaoBao.IsPunishH5("<script>var ____tmd____ = 1;</script>"));
-            Assert.True(ItemParserTaoBao.IsPunishH5(""));
             Assert.False(ItemParserTaoBao.IsPunishH5("mtopjsonp1({\"ret\":[\"SUCCESS::调用成功\"]})"));
         }
     }

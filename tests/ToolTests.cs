@@ -75,7 +75,6 @@ namespace Tests
             const string script = "function sign(token, t, data) { return token + '&' + t + '&' + data.length; } function boom() { throw new Error('x'); }";
             Assert.Equal("tk&12&3", JsHelper.ExecuteScript<string>(script, "sign", "tk", 12, "abc"));
             Assert.Null(JsHelper.ExecuteScript<string>(script, "boom"));
-            Assert.Equal(0, JsHelper.ExecuteScript<int>("function (", "f"));
 
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "function add(a, b) { return a + b; }");

@@ -9,9 +9,6 @@ namespace AppBase.PlatCateDef
     public class PlatCate
     {
         public string Id;
-        public string Name;
-        public string ParentId;
-        public PlatCate Parent;
     }
 
     /// <summary>
@@ -26,17 +23,8 @@ namespace AppBase.PlatCateDef
             var reader = new CsvFileReader(UtilFolder.Config + "/" + fileName, true);
             for (int i = 0; i < reader.RecordNumber; i++)
             {
-                var cate = new PlatCate
-                {
-                    Id = reader.GetString(i, "id"),
-                    Name = reader.GetString(i, "name"),
-                    ParentId = reader.GetString(i, "parent_id"),
-                };
+                var cate = new PlatCate { Id = reader.GetString(i, "id") };
                 Cates[cate.Id] = cate;
-            }
-            foreach (var cate in Cates.Values)
-            {
-                cate.Parent = GetCate(cate.ParentId);
             }
         }
 

@@ -10,15 +10,13 @@ namespace AppBase.ItemAnalyze
     /// <summary>
     /// 商品分析任务, RetItem被设置时结束
     /// </summary>
-    public abstract class AnalyzeTask_Base : TaskBase
+    public abstract class AnalyzeTask_Base : TaskRetInfo<PlatItem>
     {
         public string TargetItemId;
         public bool ManualFix = false;
         public bool NeedDetail = false;
         public AnalyzeMethodDefault AnalyzeMethod = new AnalyzeMethodDefault();
-        public TRetInfo<PlatItem> RetItem { get; protected set; }
-
-        protected override bool IsSelfFinished => RetItem != null;
+        public TRetInfo<PlatItem> RetItem => RetInfo;
 
         protected override async void DoStart()
         {
@@ -33,7 +31,7 @@ namespace AppBase.ItemAnalyze
                 ret = "商品分析: " + e.Message;
             }
             Progress(ret ? "商品分析: 完成" : ret.Message);
-            RetItem = ret;
+            if (ret) Success(ret.Result); else Fail(ret.Message);
         }
 
         protected abstract Task<TRetInfo<PlatItem>> Analyze();
