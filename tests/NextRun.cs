@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Security;
 using System.Threading;
 using AppBase;
 using AppBase.Common;
@@ -36,6 +38,11 @@ namespace Tests
             {
                 var pump = new Pump();
                 SynchronizationContext.SetSynchronizationContext(pump);
+                // Mono's first TLS work in a fresh AppDomain can outlast LightHttp's 4.4 s timeout, and its native (btls)
+                // certificate check now and then refuses every site there: one request first, and chains checked in
+                // managed code (Mono does so when given a callback; this one keeps the default rule)
+                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => errors == SslPolicyErrors.None;
+                try { WebRequest.Create("https://mobile.yangkeduo.com/").GetResponse().Close(); } catch (WebException) { }
                 BaseMgr.Instance.Init();
                 BaseMgr.Instance.Start();
                 BaseMgr.Instance.Enter();
