@@ -97,6 +97,10 @@ namespace Tests
                 Assert.Null(await done.Task);
                 Assert.Equal(Png, File.ReadAllBytes(path));
                 File.Delete(path);
+
+                var failed = new TaskCompletionSource<string>();
+                new LightHttp(site.Url + "missing").DoDownloadFile(path, null, err => failed.SetResult(err));
+                Assert.Contains("404", await failed.Task);
             }
         });
 

@@ -75,6 +75,11 @@ namespace Tests
             await task.AwaitDrive();
             Assert.Equal(7, task.Result);
             Assert.True(task.IsFinished);
+
+            // a method that throws still ends its task
+            var failing = new TaskMethod { Method = async () => { await Task.Delay(10); throw new System.InvalidOperationException("boom"); } };
+            await failing.AwaitDrive();
+            Assert.True(failing.IsFinished);
         });
 
         [Fact]
@@ -107,6 +112,7 @@ namespace Tests
             Assert.True(interrupted && first.Interrupted && first.IsKilled);
             Assert.False(second.Started);
             Assert.True(pool.IsFinished);
+            await first.WaitEnd(); // already ended: returns at once
         });
 
         [Fact]

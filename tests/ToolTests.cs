@@ -21,8 +21,11 @@ namespace Tests
             CfgInst<ShopSettings>.Instance.Name = "棉趣";
             CfgInst<ShopSettings>.SaveConfig();
             Assert.Equal("配置保存成功", Host.Instance.Displayer.Messages[Host.Instance.Displayer.Messages.Count - 1]);
-            Assert.DoesNotContain("棉趣", File.ReadAllText(path));
+            string saved = File.ReadAllText(path);
+            Assert.DoesNotContain("棉趣", saved);
             Assert.Equal("棉趣", CfgTool.GetSetting<ShopSettings>().Name);
+            CfgInst<ShopSettings>.SaveConfig(false);
+            Assert.NotEqual(saved, File.ReadAllText(path)); // no fixed key and IV: the same settings never encrypt alike
 
             int messages = Host.Instance.Displayer.Messages.Count;
             CfgMulti<MallSettings>.GetConfigOf("a").Count = 3;

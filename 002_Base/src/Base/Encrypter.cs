@@ -18,25 +18,29 @@ namespace Base
             }
         }
 
+        /// <summary>按当前用户加密 (DPAPI), 每次结果不同</summary>
         public static string EncryptString(string text)
         {
-            using (var aes = Aes.Create())
-            using (var encryptor = aes.CreateEncryptor(Key, IV))
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(bytes, 0, bytes.Length));
-            }
+            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+            return Convert.ToBase64String(ProtectedData.Protect(bytes, null, DataProtectionScope.CurrentUser));
         }
 
-        /// <summary>解密失败时返回空文本</summary>
+        /// <summary>解密失败时返回空文本; 仍能读出旧版以固定密钥保存的文本, 再保存时即按用户加密</summary>
         public static string DecryptString(string text)
         {
             try
             {
+                byte[] bytes = Convert.FromBase64String(text);
+                try
+                {
+                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser));
+                }
+                catch (Exception)
+                {
+                }
                 using (var aes = Aes.Create())
                 using (var decryptor = aes.CreateDecryptor(Key, IV))
                 {
-                    byte[] bytes = Convert.FromBase64String(text);
                     return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
                 }
             }

@@ -397,6 +397,7 @@ namespace Base.Http
             });
             var finishHandler = new System.ComponentModel.AsyncCompletedEventHandler((s, e) =>
             {
+                if (e.Error != null) return; // 失败由下面的 catch 报告
                 onFinished?.Invoke(null);
                 onFinished = null;
             });

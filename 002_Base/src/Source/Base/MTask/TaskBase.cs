@@ -142,7 +142,7 @@ namespace Base.MTask
 
         public async Task WaitEnd()
         {
-            if (IsFinished) return;
+            if (IsEnded) return;
             SemaphoreSlim sema = new SemaphoreSlim(1, 1);
             sema.Wait(); // 表示PreV + 1
             OnEnded += t => { try { sema.Release(); } catch { } }; // 表示V

@@ -8,7 +8,14 @@ namespace Base.MTask
         public BAction<Task> Method;
         protected override async void DoStart()
         {
-            await Method.Invoke();
+            try
+            {
+                await Method.Invoke();
+            }
+            catch (Exception ex)
+            {
+                GLogger.Exception(ex.ToString());
+            }
             IsSelfFinishedFlag = true;
         }
     }
@@ -19,7 +26,14 @@ namespace Base.MTask
 
         protected override async void DoStart()
         {
-            Result = await Method.Invoke();
+            try
+            {
+                Result = await Method.Invoke();
+            }
+            catch (Exception ex)
+            {
+                GLogger.Exception(ex.ToString());
+            }
             IsSelfFinishedFlag = true;
         }
     }
