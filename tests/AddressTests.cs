@@ -33,6 +33,7 @@ namespace Tests
                 Assert.Equal("330106", (string)a2["divisionCode"]);
                 Assert.Equal("330106004", (string)a2["townDivisionCode"]);
                 Assert.Equal("浙江", (string)a2["province"]);
+                Assert.Equal("文三路 1 号", (string)a2["addressDetail"]);
                 Assert.True((bool)a2["defaultAddress"]);
 
                 // the remembered address is edited next time, whatever the book's order

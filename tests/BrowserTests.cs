@@ -67,6 +67,11 @@ namespace Tests
                 Assert.Equal("abc", cookies.GetValue("sid"));
 
                 loaded = Next(loads);
+                browser.Load(site.Url + "login_mobile"); // a GET to a hooked address has no post data
+                await loaded;
+                Assert.Null(posted);
+
+                loaded = Next(loads);
                 browser.Load(site.Url + "blocked");
                 browser.LoadUrlWithPostData(site.Url + "login_mobile", Encoding.UTF8.GetBytes("{\"mobile\":\"13800000001\"}"));
                 await loaded;

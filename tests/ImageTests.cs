@@ -78,6 +78,14 @@ namespace Tests
             Assert.True(await image.ApplyRule(square));
             Assert.Equal("800,800", image.ToString());
 
+            var decoded = new RichImage();
+            var png = new System.IO.MemoryStream();
+            new Bitmap(40, 30).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            Assert.True(await decoded.SetBinary(png.ToArray()));
+            var own = decoded.Image;
+            decoded.Release();
+            Assert.ThrowsAny<Exception>(() => own.Width); // decoded from bytes: its own bitmap, released with it
+
             var wide = new RichImage();
             wide.SetManagedImage(new Bitmap(1200, 600));
             Assert.False(await wide.ApplyRule(square));

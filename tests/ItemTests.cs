@@ -55,6 +55,16 @@ namespace Tests
             Assert.Equal(2, filtered.SkuProducts.Count);
             filtered.RejectOptionWithFilterWord();
             Assert.Equal(2, filtered.SkuProducts.Count);
+
+            // a model with one option is dropped, its skus stay
+            var single = item.Reparse();
+            var edition = new SkuModel { ID = "m3", Name = "版本" };
+            edition.AddOption(new SkuOption { ID = "o3", Name = "标准版" });
+            single.AddSkuModel(edition);
+            single.SkuProducts.ForEach(s => s.HookedOptions.Add(edition.Options[0]));
+            single.RejectModelWithOneOption();
+            Assert.Equal(2, single.SkuModels.Count);
+            Assert.Equal(new[] { "白色,M", "白色,L", "黑色,M", "黑色,L" }, single.SkuProducts.Select(s => s.OptionPath));
         });
 
         [Fact]

@@ -86,10 +86,10 @@ namespace Tests
         public void ParsesDetailFormatsNoTaskFetches()
         {
             var item = new PlatItem(AppBase.Common.EPlat.TaoBao);
-            Assert.True(ItemParserTaoBao.ParseDetail_Model_7_0("{\"picUrl\":\"https://img.alicdn.com/a.jpg\"}", item));
+            Assert.True(ItemParserTaoBao.ParseDetail_Model_7_0("[{\"picUrl\":\"https://img.alicdn.com/a.jpg\"},{\"picUrl\":\"https://img.alicdn.com/d.jpg\"}]", item));
             Assert.True(ItemParserTaoBao.ParseDetail_Model_TM_1("<img class=\"lazyImg\" data-ks-lazyload=\"https://img.alicdn.com/b.jpg\" alt=\"x\" aria-label=\"商品详情图\"/>", item));
             Assert.True(ItemParserTaoBao.ParseDetail_Model_TM_2("<p><img src=\"https://img.alicdn.com/c.jpg\"></p>", item));
-            Assert.Equal(new[] { "https://img.alicdn.com/a.jpg", "//img.alicdn.com/b.jpg", "https://img.alicdn.com/c.jpg" }, item.DetailUrls);
+            Assert.Equal(new[] { "https://img.alicdn.com/a.jpg", "https://img.alicdn.com/d.jpg", "//img.alicdn.com/b.jpg", "https://img.alicdn.com/c.jpg" }, item.DetailUrls);
             Assert.False(ItemParserTaoBao.ParseDetail_Model_7_0("nothing", item));
             Assert.False(ItemParserTaoBao.ParseDetail_Model_TM_2("nothing", item));
 

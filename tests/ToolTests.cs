@@ -73,6 +73,14 @@ namespace Tests
         }
 
         [Fact]
+        public void StringsAreEncodedForUrlsAndUnicode()
+        {
+            Assert.Equal("a+b%E4%B8%AD", StringTool.UrlEncode("a b中"));
+            Assert.Equal("\\u0061\\u4e2d", StringTool.StringToUnicode("a中"));
+            Assert.Equal("a中", StringTool.UnicodeToString(StringTool.StringToUnicode("a中")));
+        }
+
+        [Fact]
         public void JavaScriptFunctionsAreCalled()
         {
             const string script = "function sign(token, t, data) { return token + '&' + t + '&' + data.length; } function boom() { throw new Error('x'); }";

@@ -286,7 +286,7 @@ namespace AppBase.ItemAnalyze
             item.DetailContent = content;
             item.DetailParser = ParseDetail_Model_7_0;
 
-            var r = new Regex("\"picUrl\":\"(?<link>.+)\"");
+            var r = new Regex("\"picUrl\":\"(?<link>[^\"]+)\"");
             var match = r.Match( content );
             if( !match.Success ) return "商品详情: 解析失败";
 

@@ -214,7 +214,7 @@ namespace AppBase.Common
 				for (int i = 0; i < str.Length; i++)
 				{
 					strResult.Append("\\u");
-					strResult.Append(((int)str[i]).ToString("x"));
+					strResult.Append(((int)str[i]).ToString("x4"));
 				}
 			}
 			return strResult.ToString();
@@ -426,7 +426,7 @@ namespace AppBase.Common
 			{
 				char c = str[i];
 				string s = HttpUtility.UrlEncode(c.ToString());
-				if (s.Length > 1)
+				if (s != c.ToString())
 					builder.Append(s.ToUpper());
 				else builder.Append(c);
 			}

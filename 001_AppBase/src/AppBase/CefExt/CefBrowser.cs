@@ -345,8 +345,9 @@ namespace AppBase.CefExt {
     public class CefDownloadHandler : IDownloadHandler {
 
         public void OnBeforeDownload(IWebBrowser chromiumWebBrowser, IBrowser browser, DownloadItem downloadItem, IBeforeDownloadCallback callback) {
-            var wb = new System.Windows.Forms.WebBrowser();
-            wb.Navigate(downloadItem.Url);
+            using (callback) {
+                callback.Continue(string.Empty, true);
+            }
         }
 
         public void OnDownloadUpdated(IWebBrowser chromiumWebBrowser, IBrowser browser, DownloadItem downloadItem, IDownloadItemCallback callback) {
@@ -514,7 +515,8 @@ namespace AppBase.CefExt {
             string url = System.Web.HttpUtility.UrlDecode(request.Url);
             foreach (var key in PostUrlKeywords) {
                 if (url.Contains(key)) {
-                    var bytes = request.PostData.Elements[0].Bytes;
+                    var bytes = request.PostData?.Elements.FirstOrDefault()?.Bytes;
+                    if (bytes == null) break; // GET 请求没有 PostData
                     var content = Encoding.UTF8.GetString(bytes);
                     OnPostData?.Invoke(url, content);
 
@@ -524,6 +526,7 @@ namespace AppBase.CefExt {
 
             if (Filters.ContainsKey(request.Identifier)) {
                 var filter = Filters[request.Identifier];
+                Filters.Remove(request.Identifier);
                 OnResourcesLoaded?.Invoke(url, filter);
             }
         }

@@ -34,9 +34,8 @@ namespace AppBase.ImageExt
                 catch (Exception error)
                 {
                     GLogger.Exception(error.ToString());
+                    stream.Dispose(); // 成功时 Bitmap 在其生命期内仍要读这个流
                 }
-
-                stream.Dispose();
 
                 return image;
             });

@@ -65,7 +65,7 @@ namespace AppBase.ImageExt
             EditImage?.Dispose();
             EditImage = null;
 
-            if (RawMode == ERawMode.ManagedImage)
+            if (RawMode != ERawMode.ExternalImage)
             {
                 RawImage?.Dispose();
             }

@@ -409,6 +409,7 @@ namespace AppBase.PlatItemDef
                 if (model.Options.Count <= 1)
                 {
                     model.Options[0].IsRejected = true;
+                    this.SkuProducts.ForEach(s => s.HookedOptions.Remove(model.Options[0]));
                 }
             }
             this.RefreshRejectedSkuOption();
