@@ -14,8 +14,7 @@ namespace JsExt
 				using (IJsEngine jsEngine = new V8JsEngine())
 				{
 					jsEngine.Execute(jsCode);
-					T ret = jsEngine.CallFunction<T>(func, args);
-					return ret;
+					return jsEngine.CallFunction<T>(func, args);
 				}
 			}
 			catch (Exception e)

@@ -403,12 +403,7 @@ namespace AppBase.CefExt {
         }
 
         public string GetString() {
-#if DEBUG
-            string str = Encoding.UTF8.GetString(AllData.ToArray());
-            return str;
-#else
             return Encoding.UTF8.GetString(AllData.ToArray());
-#endif
         }
 
         public string GetString(Encoding coding) {

@@ -23,9 +23,9 @@ namespace AppBase.Common
                     try
                     {
                         var allNetConfig = NetworkInterface.GetAllNetworkInterfaces();
-                        foreach (var enumerator in allNetConfig)
+                        foreach (var netInterface in allNetConfig)
                         {
-                            string strMac = BitConverter.ToString(enumerator.GetPhysicalAddress().GetAddressBytes());
+                            string strMac = BitConverter.ToString(netInterface.GetPhysicalAddress().GetAddressBytes());
                             if (strMac.Contains("00-00-00-00"))
                             {
                                 continue;
@@ -75,8 +75,8 @@ namespace AppBase.Common
                 {
                     try
                     {
-                        ManagementClass cimobject1 = new ManagementClass("Win32_Processor");
-                        foreach (var manageBaseObj in cimobject1.GetInstances())
+                        ManagementClass processorClass = new ManagementClass("Win32_Processor");
+                        foreach (var manageBaseObj in processorClass.GetInstances())
                         {
                             var mo = (ManagementObject)manageBaseObj;
                             _cpuId = mo.Properties["ProcessorId"].Value.ToString();
@@ -98,9 +98,7 @@ namespace AppBase.Common
         #region 进程信息
         public static int GetThreadID()
         {
-            var thread = Thread.CurrentThread;
-
-            var tid = thread.ManagedThreadId;
+            var tid = Thread.CurrentThread.ManagedThreadId;
 
             GLogger.Info($"ThreadId: {tid}");
 

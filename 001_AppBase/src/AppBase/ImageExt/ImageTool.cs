@@ -81,7 +81,7 @@ namespace AppBase.ImageExt
                 return string.Empty;
             }
 
-            return await MethodExt.Run<string, byte[]>(new BAction<string, byte[]>(Convert.ToBase64String), bytes);
+            return await MethodExt.Run<string, byte[]>(Convert.ToBase64String, bytes);
         }
 
         public static async Task<string> ToBase64(this Image image)

@@ -21,8 +21,8 @@ namespace AppBase.ImageExt
 
         public bool FormatPassed => (FormatState == EFormatState.Passed);
         public bool FormatUnPassed => (FormatState == EFormatState.UnPassed);
-        public bool NeedDownload => (!HasImage && FormatState == EFormatState.UnFormat); // 7. 等待下载的UnF
-        public bool NeedFormat => (HasImage && FormatState == EFormatState.UnFormat); // 8. 等待格式化的UnF
+        public bool NeedDownload => (!HasImage && FormatState == EFormatState.UnFormat); // 等待下载的UnF
+        public bool NeedFormat => (HasImage && FormatState == EFormatState.UnFormat); // 等待格式化的UnF
         public bool NeedUpload => (HasImage && FormatState == EFormatState.Passed && String.IsNullOrEmpty(DestUrl));
 
         public override string ToString()

@@ -40,12 +40,10 @@ namespace AppBase.ImageExt
 
             if (ImageCache.ContainsKey(url))
             {
-                T old = ImageCache[url];
-                return old;
+                return ImageCache[url];
             }
 
-            T image = default(T);
-            image = new T();
+            T image = new T();
             image.SrcUrl = url;
             image.Pool = this;
 

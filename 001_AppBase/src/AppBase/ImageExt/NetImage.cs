@@ -40,9 +40,9 @@ namespace AppBase.ImageExt
         protected int ExpectHeight;
         protected int ExpectWidth;
 
-        private Dictionary<long, Internel> ImageMap = new Dictionary<long, Internel>();
+        private Dictionary<long, ImageEntry> ImageMap = new Dictionary<long, ImageEntry>();
 
-        private class Internel
+        private class ImageEntry
         {
             public int RefCount;
             public string Url = String.Empty;
@@ -109,28 +109,28 @@ namespace AppBase.ImageExt
 
         public long Alloc(string url)
         {
-            Internel inter = null;
+            ImageEntry entry = null;
             foreach (var pair in ImageMap)
             {
                 if (pair.Value.Url == url)
                 {
-                    inter = pair.Value;
+                    entry = pair.Value;
                     break;
                 }
             }
 
-            if (inter == null)
+            if (entry == null)
             {
-                inter = new Internel();
-                inter.Url = url;
-                inter.ExpectHeight = ExpectHeight;
-                inter.ExpectWidth = ExpectWidth;
+                entry = new ImageEntry();
+                entry.Url = url;
+                entry.ExpectHeight = ExpectHeight;
+                entry.ExpectWidth = ExpectWidth;
             }
 
-            inter.RefCount++;
+            entry.RefCount++;
 
             long cipher = Base.IDCreator.NextGuid;
-            ImageMap[cipher] = inter;
+            ImageMap[cipher] = entry;
             return cipher;
         }
 
@@ -141,13 +141,13 @@ namespace AppBase.ImageExt
                 return;
             }
 
-            Internel inter = ImageMap[cipher];
+            ImageEntry entry = ImageMap[cipher];
 
             ImageMap.Remove(cipher);
-            inter.RefCount--;
-            if (inter.RefCount == 0)
+            entry.RefCount--;
+            if (entry.RefCount == 0)
             {
-                inter.Unload();
+                entry.Unload();
             }
         }
 
@@ -158,9 +158,9 @@ namespace AppBase.ImageExt
                 return null;
             }
 
-            var inter = ImageMap[cipher];
-            await Base.MethodExt.OnceRun(new Func<Task>(inter.Load));
-            return inter.NetImage;
+            var entry = ImageMap[cipher];
+            await Base.MethodExt.OnceRun(entry.Load);
+            return entry.NetImage;
         }
 
         public void UnloadAll()

@@ -58,12 +58,12 @@ namespace AppBase.ItemAnalyze
                 //商品详情
                 JToken g_desc = GetNode(g_data_ui, "@ali/cmod-od-wap-offer-title");
                 //物流信息
-                JToken g_log = GetNode(g_data_ui, "@ali/cmod-od-wap-offer-logistics");
+                JToken g_logistics = GetNode(g_data_ui, "@ali/cmod-od-wap-offer-logistics");
 
 
                 item.ID = g_base["data"]["offerInfoModel"]["offerId"].Value<string>();
                 item.Title = g_base["data"]["offerInfoModel"]["title"].Value<string>();
-                item.SoldTotal = JsonExt.GetValue<int>(g_desc["data"], "selledNumber"); ;
+                item.SoldTotal = JsonExt.GetValue<int>(g_desc["data"], "selledNumber");
                 item.HasConsign = g_global["hasConsignReation"].Value<bool>();
 
                 foreach (var img in g_base["data"]["offerImgList"])
@@ -127,9 +127,9 @@ namespace AppBase.ItemAnalyze
                     }
                 }
 
-                string log = JsonExt.GetValue<string>(g_log["data"], "logistics");
-                string log_val = StringTool.RegexExtract(log, @"([0-9.]+)");
-                item.SetPostage(StringTool.StringToFloat(log_val));
+                string logistics = JsonExt.GetValue<string>(g_logistics["data"], "logistics");
+                string postage = StringTool.RegexExtract(logistics, @"([0-9.]+)");
+                item.SetPostage(StringTool.StringToFloat(postage));
 
                 string detailUrl = JsonExt.GetValue<string>(GetNode(g_data_ui, "@ali/cmod-odw-basic-description")["data"], "detailUrl");
 

@@ -23,11 +23,11 @@ namespace AppBase.ItemAnalyze
                 if (jStr == " null" || jStr == "null")
                     return true;
 
-                JToken e_iDd = JObject.Parse(jStr)["store"]["initDataObj"];
-                if (JsonExt.GetValue<bool>(e_iDd, "needLogin", false))
+                JToken initDataObj = JObject.Parse(jStr)["store"]["initDataObj"];
+                if (JsonExt.GetValue<bool>(initDataObj, "needLogin", false))
                     return true;
 
-                JToken j_goods = e_iDd["goods"];
+                JToken j_goods = initDataObj["goods"];
                 if (j_goods == null)
                     return true;
 

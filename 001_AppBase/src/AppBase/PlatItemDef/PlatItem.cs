@@ -393,8 +393,7 @@ namespace AppBase.PlatItemDef
                 HashSet<string> names = new HashSet<string>();
                 foreach (var opt in model.Options)
                 {
-                    bool add_ok = names.Add(opt.Name);
-                    if (!add_ok)
+                    if (!names.Add(opt.Name))
                     { opt.IsRejected = true; }
                 }
             }

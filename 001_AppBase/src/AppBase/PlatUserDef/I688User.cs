@@ -17,8 +17,7 @@ namespace AppBase.PlatUserDef
 		public override LightHttp CreateHttp(string url)
 		{
 			LightHttp http = new LightHttp(url);
-			TCookies cook = Cookies.Filter(".1688.com");
-			http.SetCookies(cook);
+			http.SetCookies(Cookies.Filter(".1688.com"));
 			return http;
 		}
 
@@ -26,8 +25,7 @@ namespace AppBase.PlatUserDef
 		{
 			LightHttp http = CreateHttp("https://lift2.m.1688.com/page/receiveAddressList.html");
 			string str = await http.DoGet();
-			bool b = str.Contains("管理收货地址");
-			SetIsLogin(b);
+			SetIsLogin(str.Contains("管理收货地址"));
 		}
 	}
 }

@@ -37,8 +37,7 @@ namespace AppBase.PlatUserDef
 
 		public List<PlatUser> GetLoginUsers()
 		{
-			List<PlatUser> users = AllUsers.FindAll(o => o.IsLogin);
-			return users;
+			return AllUsers.FindAll(o => o.IsLogin);
 		}
 
 		public async Task<bool> DeleteUser(string account)
@@ -50,8 +49,7 @@ namespace AppBase.PlatUserDef
 			}
 			AllUsers.Remove(u);
 			PlatUserExt.OnDeleteUser?.Invoke(u);
-			bool ret = await DbWorker.PlatUserDB.DeleteUser(u);
-			return ret;
+			return await DbWorker.PlatUserDB.DeleteUser(u);
 		}
 
 		public void SwitchUser(string account)

@@ -43,12 +43,12 @@ namespace AppBase.PlatUserDef
 
         public async Task<TResult> CallH5Api(string url, string data, string refer = null)
         {
-            string _m_h5_time = Cookies.GetValue("_m_h5_tk");
-            if (string.IsNullOrEmpty(_m_h5_time))
+            string h5Token = Cookies.GetValue("_m_h5_tk");
+            if (string.IsNullOrEmpty(h5Token))
             {
                 return TResult.Error("NoToken");
             }
-            _m_h5_time = _m_h5_time.Split('_')[0];
+            h5Token = h5Token.Split('_')[0];
 
             string appKey = StringTool.RegexExtract(url, "appKey=([0-9]+)");
             if(string.IsNullOrEmpty(appKey))
@@ -57,7 +57,7 @@ namespace AppBase.PlatUserDef
             }
 
             long time = TimeTool.CurrentTimeStamp_MS;
-            string signSource = string.Format("{0}&{1}&{2}&{3}", _m_h5_time, time, appKey, data);
+            string signSource = string.Format("{0}&{1}&{2}&{3}", h5Token, time, appKey, data);
             string sign = Encrypter.md5(signSource).ToLower();
 
             string signedUrl = string.Format("{0}&t={1}&sign={2}", url, time, sign);

@@ -6,23 +6,23 @@ namespace Base.Http
     {
         public static string GetMimeType(byte[] fileData)
         {
-            string data_end;
+            string mimeType;
             string type = GetImageSuffix(fileData);
             switch (type)
             {
                 case "JPG":
-                    data_end = "image/jpeg"; break;
+                    mimeType = "image/jpeg"; break;
                 case "GIF":
-                    data_end = "image/gif"; break;
+                    mimeType = "image/gif"; break;
                 case "PNG":
-                    data_end = "image/png"; break;
+                    mimeType = "image/png"; break;
                 case "BMP":
-                    data_end = "image/bmp"; break;
+                    mimeType = "image/bmp"; break;
                 default:
-                    data_end = "application/octet-stream"; break;
+                    mimeType = "application/octet-stream"; break;
 
             }
-            return data_end;
+            return mimeType;
         }
         public static string GetImageSuffix(byte[] fileData)
         {

@@ -321,8 +321,8 @@ namespace Base.Http
         }
         public Task<string> DoPostJson(Dictionary<string, object> param, Action_1 onFinish = null)
         {
-            string ret_json = param == null ? string.Empty : JsonConvert.SerializeObject(param, Formatting.Indented);
-            return DoPost(ret_json, onFinish);
+            string json = param == null ? string.Empty : JsonConvert.SerializeObject(param, Formatting.Indented);
+            return DoPost(json, onFinish);
         }
         public Task<string> DoPostForm(Dictionary<string, object> param, Action_1 onFinish = null)
         {
