@@ -63,6 +63,14 @@ namespace Tests
                 Assert.Equal("330106004", (string)book[0]["townDivisionCode"]);
                 Assert.True((bool)book[0]["defaultAddress"]);
                 Assert.NotEqual("tb-old-token", user.Cookies.GetValue("_m_h5_tk").Split('_')[0]);
+
+                // an answer that refuses the token without a new one is not asked again
+                using (var site = new Loopback())
+                {
+                    site.Routes["/h5"] = r => Loopback.Write(r, "mtopjsonp1({\"ret\":[\"FAIL_SYS_TOKEN_EXOIRED::令牌过期\"]})");
+                    Assert.False(await user.CallH5Api(site.Url + "h5?appKey=12574478", "{}"));
+                    Assert.Single(site.Requests);
+                }
             }
             finally
             {

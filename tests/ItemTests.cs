@@ -71,6 +71,19 @@ namespace Tests
         public Task TakesCheapAndDearestSkusOffSale() => Host.Run(async () =>
         {
             var item = await Analysed();
+            Assert.Equal(3, item.OnSaleSkuCount); // 黑色,M has no stock
+
+            // a sku without a price goes off sale, without stock, at the lowest price; with no price at all, every price is 0
+            var unpriced = item.Reparse();
+            unpriced.GetSkuProductByOptionPath("白色,L").SetPrice(0);
+            unpriced.FormatAfterAnalyze();
+            Assert.Equal(120, unpriced.TotalStock);
+            Assert.Equal(29.9f, unpriced.GetSkuProductByOptionPath("白色,L").Price);
+            unpriced.SkuProducts.ForEach(s => s.SetPrice(0));
+            unpriced.FormatAfterAnalyze();
+            Assert.False(unpriced.IsOnSale);
+            Assert.All(unpriced.SkuProducts, s => Assert.Equal(0f, s.Price));
+
             item.OffSaleCheapSku(30);
             Assert.False(item.GetSkuProductByOptionPath("白色,M").IsOnSale);
             Assert.True(item.GetSkuProductByOptionPath("白色,L").IsOnSale);
@@ -113,6 +126,7 @@ namespace Tests
                 Assert.Equal(pair.Value, (PlatTool.LinkToPlat(PlatTool.FormatItemLink(pair.Key)), PlatTool.LinkToItemId(PlatTool.ItemToLink(plat, id, true))));
                 PlatTool.KeyToItem(PlatTool.ItemToKey(plat, id), out EPlat keyPlat, out string keyId);
                 Assert.Equal(pair.Value, (keyPlat, keyId));
+                Assert.Equal(plat, PlatTool.NameToPlat(PlatTool.ECPlatToBrief(plat)));
             }
             Assert.Equal("https://item.taobao.com/item.htm?id=45678", PlatTool.FormatItemLink("https://detail.tmall.com/item.htm?id=45678&skuId=1"));
             Assert.Equal("https://m.1688.com/offer/9.html", PlatTool.ItemToLink(EPlat.I688, "9", true));

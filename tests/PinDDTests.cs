@@ -105,6 +105,24 @@ namespace Tests
         });
 
         [Fact]
+        public Task PreSaleDayThatHasPassedIsNextYears() => Host.Run(async () =>
+        {
+            var shipBy = System.DateTime.Today.AddDays(-1);
+            Sites.Merge("{\"pindd\":{\"items\":{\"100001\":{\"title\":\"【" + shipBy.Month + "月" + shipBy.Day + "日发完】纯棉短袖T恤男夏季宽松\"}}}}");
+            try
+            {
+                var ret = await ItemAnalyzeTool.AnalyzePinDDItem("100001", EAnalyzeMethod_PinDD.Default);
+                Assert.True(ret, ret.Message);
+                Assert.Equal("纯棉短袖T恤男夏季宽松", ret.Result.Title);
+                Assert.Equal(shipBy.AddYears(1).ToDayCeiling().ToTimeStamp_S(), ret.Result.PreSaleStamp);
+            }
+            finally
+            {
+                Sites.Reset();
+            }
+        });
+
+        [Fact]
         public Task AntiCrawlPageFailsOrIsPassedByHand() => Host.Run(async () =>
         {
             Sites.Merge("{\"pindd\":{\"items\":{\"100001\":{\"punish\":true}}}}");

@@ -37,6 +37,11 @@ namespace Tests
             CfgMulti<MallSettings>.DeleteConfigOf("a");
             Assert.False(File.Exists(UtilFolder.Setting + "/mallsettings_a.cfg"));
             Assert.Equal(0, CfgMulti<MallSettings>.GetConfigOf("a").Count);
+            CfgMulti<MallSettings>.GetConfigOf(null).Count = 5;
+            CfgMulti<MallSettings>.SaveConfigOf(null, false);
+            Assert.Equal(5, CfgTool.GetSetting<MallSettings>().Count);
+            CfgMulti<MallSettings>.DeleteConfigOf(null);
+            Assert.Equal(0, CfgMulti<MallSettings>.GetConfigOf(string.Empty).Count);
 
             File.WriteAllText(path, "not encrypted at all");
             Assert.Equal("默认", CfgTool.GetSetting<ShopSettings>().Name);
@@ -68,6 +73,9 @@ namespace Tests
             Assert.False(table.GetBool(1, "on"));
             Assert.False(table.GetBool(2, "on"));
             Assert.Equal(0, table.GetInt(1, "price"));
+            Assert.Equal(0, table.GetInt(0, "missing"));
+            Assert.False(table.GetBool(9, "on"));
+            Assert.Equal(string.Empty, rows.GetString(0, "id"));
             Assert.Equal(0, new CsvFileReader(file + ".missing", true).RecordNumber);
             File.Delete(file);
         }
@@ -78,6 +86,7 @@ namespace Tests
             Assert.Equal("a+b%E4%B8%AD", StringTool.UrlEncode("a b中"));
             Assert.Equal("\\u0061\\u4e2d", StringTool.StringToUnicode("a中"));
             Assert.Equal("a中", StringTool.UnicodeToString(StringTool.StringToUnicode("a中")));
+            Assert.Equal("棉 趣", StringTool.RegexExtractJsonValue("{\"id\": 1, \"nickname\" : \"棉 趣\"}", "nickname"));
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace AppBase.CefExt {
         }
 
         public void HookPostData(string urlKeyword, Action_Request onPost) {
-            PostDataMap[urlKeyword] = onPost;
+            lock (PostDataMap) PostDataMap[urlKeyword] = onPost;
             (RequestHandler as CefRequestHandler).PostUrlKeywords = PostDataMap.Keys.ToList();
         }
 
@@ -133,7 +133,7 @@ namespace AppBase.CefExt {
             hook.CallBack = onLoaded;
             hook.Encoding = coding;
             hook.ResourceType = resType;
-            ResourceLoadMap[urlKeyword] = hook;
+            lock (ResourceLoadMap) ResourceLoadMap[urlKeyword] = hook;
             (RequestHandler as CefRequestHandler).FilterUrlKeywords = ResourceLoadMap.Keys.ToList();
         }
 
@@ -193,7 +193,7 @@ namespace AppBase.CefExt {
         private void OnPostData_T(string url, string content) {
             if (IsDisposed) return;
             Action_Request hook = null;
-            foreach(var item in PostDataMap) {
+            lock (PostDataMap) foreach(var item in PostDataMap) {
                 if (url.Contains(item.Key)) {
                     hook = item.Value;
                     break;
@@ -214,7 +214,7 @@ namespace AppBase.CefExt {
         private void OnResourceLoaded_T(string url, CefResponseFilter filter) {
             if (IsDisposed) return;
             RequestHooker hooker = null;
-            foreach (var item in ResourceLoadMap) {
+            lock (ResourceLoadMap) foreach (var item in ResourceLoadMap) {
                 if (url.Contains(item.Key)) {
                     hooker = item.Value;
                     break;
@@ -581,7 +581,7 @@ namespace AppBase.CefExt {
         readonly CefResourceRequestHandler ResourceRequestHandler = new CefResourceRequestHandler();
         
         public bool GetAuthCredentials(IWebBrowser chromiumWebBrowser, IBrowser browser, string originUrl, bool isProxy, string host, int port, string realm, string scheme, IAuthCallback callback) {
-            return true;
+            return false;
         }
 
         public IResourceRequestHandler GetResourceRequestHandler(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool isNavigation, bool isDownload, string requestInitiator, ref bool disableDefaultHandling) {
@@ -598,7 +598,7 @@ namespace AppBase.CefExt {
         }
 
         public bool OnCertificateError(IWebBrowser chromiumWebBrowser, IBrowser browser, CefErrorCode errorCode, string requestUrl, ISslInfo sslInfo, IRequestCallback callback) {
-            return true;
+            return false;
         }
 
         public void OnDocumentAvailableInMainFrame(IWebBrowser chromiumWebBrowser, IBrowser browser) {
@@ -614,7 +614,7 @@ namespace AppBase.CefExt {
         }
 
         public bool OnQuotaRequest(IWebBrowser chromiumWebBrowser, IBrowser browser, string originUrl, long newSize, IRequestCallback callback) {
-            return true;
+            return false;
         }
 
         public void OnRenderProcessTerminated(IWebBrowser chromiumWebBrowser, IBrowser browser, CefTerminationStatus status) {

@@ -161,7 +161,12 @@ namespace AppBase.Common
 
         public string GetString(int line, string header)
         {
-            return TableDic[line][header];
+            string value;
+            if (line < 0 || line >= TableDic.Count || !TableDic[line].TryGetValue(header, out value))
+            {
+                return string.Empty;
+            }
+            return value;
         }
     }
 

@@ -61,7 +61,7 @@ namespace AppBase.Common
 			if (name.Contains("tmall") || name.Contains("taobao") || name.Contains("tb") || name.Contains("淘宝"))
 				return EPlat.TaoBao;
 
-			if (name.Contains("16") || name.Contains("阿里巴巴"))
+			if (name.Contains("16") || name.Contains("i6") || name.Contains("阿里巴巴"))
 				return EPlat.I688;
 
 			if (name.Contains("wd") || name.Contains("微店"))

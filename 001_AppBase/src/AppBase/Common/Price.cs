@@ -77,6 +77,7 @@ namespace AppBase.Common
         }
         public static T GetConfigOf(string tail)
         {
+            tail = tail ?? string.Empty;
             if (Map.ContainsKey(tail))
             {
                 return Map[tail];
@@ -97,6 +98,7 @@ namespace AppBase.Common
 
         public static void DeleteConfigOf(string tail)
         {
+            tail = tail ?? string.Empty;
             CfgTool.DeleteSetting(GetPath(tail));
 
             if (Map.ContainsKey(tail))

@@ -288,7 +288,7 @@ namespace AppBase.Common
 
 		public static string RegexExtractJsonValue(string json, string key)
 		{
-			json = Regex.Replace(json, @"\s", "");
+			json = Regex.Replace(json, "\"\\s*:\\s*\"", "\":\"");
 			return RegexExtract(json, "\"" + key + "\":\"([\\S\\s]+?)\"").Trim();
 		}
 

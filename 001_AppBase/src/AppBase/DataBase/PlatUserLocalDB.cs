@@ -111,7 +111,7 @@ namespace AppBase.DataBase
         public async void QueryUserList()
         {
             var sql = "select * from platuser";
-            var reader = await SqliteHelper.ExecuteReaderAsync( Connection, sql );
+            using var reader = await SqliteHelper.ExecuteReaderAsync( Connection, sql );
 
             while( await reader.ReadAsync() )
             {

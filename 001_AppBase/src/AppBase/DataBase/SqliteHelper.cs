@@ -50,7 +50,7 @@ namespace AppBase.DataBase
         {
             try 
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = cmdText;
                 var val = await cmd.ExecuteScalarAsync();
                 if( val == null ) return default(T);
@@ -73,7 +73,7 @@ namespace AppBase.DataBase
         {
             try 
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = cmdText;
                 if( parameters != null ) cmd.Parameters.AddRange( parameters );
                 var val = await cmd.ExecuteScalarAsync();
@@ -95,7 +95,7 @@ namespace AppBase.DataBase
         {
             try 
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = cmdText;
                 return await cmd.ExecuteNonQueryAsync();
             } catch( Exception ex )
@@ -115,7 +115,7 @@ namespace AppBase.DataBase
         {
             try 
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = cmdText;
                 if( parameters != null ) cmd.Parameters.AddRange( parameters );
                 return await cmd.ExecuteNonQueryAsync();
@@ -136,7 +136,7 @@ namespace AppBase.DataBase
         {
             try 
             {
-                var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = cmdText;
                 return await cmd.ExecuteReaderAsync();
             } catch( Exception ex )

@@ -91,6 +91,12 @@ namespace AppBase.ImageExt
                     image = bmp;
                 }
 
+                if (RefCount == 0)
+                {
+                    image.Dispose();
+                    return;
+                }
+
                 NetImage = new NetImage(capacity, h, w, bytes, format, image);
             }
 

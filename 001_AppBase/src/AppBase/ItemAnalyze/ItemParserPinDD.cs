@@ -189,6 +189,10 @@ namespace AppBase.ItemAnalyze
                     var month = Convert.ToInt32(match.Groups["month"].Value);
                     var day = Convert.ToInt32(match.Groups["day"].Value);
                     var date = new DateTime(year, month, day);
+                    if (date < DateTime.Today)
+                    {
+                        date = date.AddYears(1);
+                    }
                     item.PreSaleStamp = TimeTool.ToTimeStamp_S(TimeTool.ToDayCeiling(date));
                     item.Title = timeReg2.Replace(item.Title, string.Empty);
                 }

@@ -80,7 +80,7 @@ namespace AppBase.PlatItemDef
         { get { return OnSaleStatus && TotalStock > 0; } }
         public int OnSaleSkuCount
         {
-            get { return SkuProducts.FindLastIndex(o => o.IsOnSale) + 1; }
+            get { return SkuProducts.Count(o => o.IsOnSale); }
         }
         public override string ToString()
         { return PlatTool.ItemToBrief(Plat, ID) + "," + Title; }
@@ -134,7 +134,6 @@ namespace AppBase.PlatItemDef
             this.FullArrangeOptions();
             this.FillSkuImageToOption();
             this.FillOptionImageToSku();
-            this.CalcTotalStock();
             this.CalcMinMaxPrice();
             foreach (var sku in SkuProducts)
             {
@@ -145,6 +144,7 @@ namespace AppBase.PlatItemDef
                     sku.SetPrice(MinPrice);
                 }
             }
+            this.CalcTotalStock();
         }
         public void ReleaseImage()
         { this.GetAllImages().ForEach(i => i.Release()); }
@@ -171,6 +171,8 @@ namespace AppBase.PlatItemDef
                 if (MaxPrice < sku.Price)
                 { MaxPrice = sku.Price; }
             }
+            if (MinPrice > MaxPrice)
+            { MinPrice = MaxPrice = 0; }
         }
         public void CalcTotalStock()
         {
@@ -344,6 +346,7 @@ namespace AppBase.PlatItemDef
         {
             Comparison<SkuModel> compare_name = (x, y) =>
             {
+                if (x.Name.Contains(",") == y.Name.Contains(",")) { return 0; }
                 if (x.Name.Contains(",")) { return -1; }
                 if (y.Name.Contains(",")) { return 1; }
                 return 0;

@@ -74,8 +74,12 @@ namespace AppBase.PlatUserDef
             }
             if (resp.Contains("令牌为空") || resp.Contains("令牌过期"))
             {
+                string oldToken = Cookies.GetValue("_m_h5_tk");
                 Cookies.Merge(http.RespCookies);
-                return await CallH5Api(url, data, refer);
+                if (Cookies.GetValue("_m_h5_tk") != oldToken)
+                {
+                    return await CallH5Api(url, data, refer);
+                }
             }
             if (resp.Contains("调用成功"))
             {
