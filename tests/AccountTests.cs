@@ -41,6 +41,9 @@ namespace Tests
                 var user = await LoggedIn(mgr, "tb_buyer_01", browser);
                 Assert.Contains("https://i.taobao.com/my_taobao.htm", Displayer.Loaded[browser]);
                 Assert.True(await ((TaoUser)user).CallH5Api(AppBase.ItemAnalyze.AnalyzeTask_TaoBao_Api.DetailApi, "{\"itemNumId\":\"600001\"}"));
+                Sites.Merge("{\"down\":{\"i.taobao.com\":true}}");
+                await user.CheckLogin();
+                Assert.False(user.IsLogin);
             }
             finally
             {
@@ -151,6 +154,8 @@ namespace Tests
                 Assert.Null(mgr.GetUser(good.Account));
                 Assert.False((await DbWorker.PlatUserDB.QueryCookies(good)).HasCookie);
                 Assert.Equal("13800000001 deleted", seen.Last());
+                await mgr.DeleteUser(lost.Account); // current, never saved
+                Assert.Null(mgr.CurrentUser);
             }
             finally
             {

@@ -1,5 +1,6 @@
 // Stand-in web sites: plays Taobao, Tmall, PinDuoDuo (yangkeduo), 1688, the PinDuoDuo open platform and the
-// VIP item-data service from one in-memory world (world.json plus what tests add through /_admin on loopback).
+// VIP item-data service from one in-memory world (world.json plus what tests add through /_admin on loopback;
+// a host named under "down" answers 503).
 // Every answer is computed from the world in the format the library's parsers read.
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
@@ -30,6 +31,8 @@ app.Run(async ctx =>
         string host = ctx.Request.Host.Host;
         if (host == "127.0.0.1" || host == "localhost")
             await Admin(ctx);
+        else if (World.Root["down"]?[host] != null)
+            ctx.Response.StatusCode = 503;
         else if (Site.Handlers.TryGetValue(host, out var handler))
             await handler(ctx);
         else

@@ -48,6 +48,10 @@ namespace AppBase.PlatUserDef
 				return false;
 			}
 			AllUsers.Remove(u);
+			if (u == CurrentUser)
+			{
+				CurrentUser = null;
+			}
 			PlatUserExt.OnDeleteUser?.Invoke(u);
 			return await DbWorker.PlatUserDB.DeleteUser(u);
 		}

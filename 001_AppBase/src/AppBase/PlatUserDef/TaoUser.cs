@@ -37,7 +37,7 @@ namespace AppBase.PlatUserDef
             LightHttp http = CreateHttp("https://i.taobao.com");
             await http.DoGet();
 
-            bool isLogin = !http.RespUri.Contains("login");
+            bool isLogin = http.StatusCode == System.Net.HttpStatusCode.OK && !http.RespUri.Contains("login");
             SetIsLogin(isLogin);
         }
 
