@@ -45,6 +45,10 @@ namespace Tests
                 Assert.Equal(HttpStatusCode.OK, http.StatusCode);
                 Assert.Equal("abc", http.RespCookies.GetValue("sid"));
                 Assert.Same(http.RespCookies, got);
+
+                site.Routes["/page"] = r => { r.AppendHeader("Set-Cookie", "sid=def; Path=/"); Loopback.Write(r, "again"); };
+                Assert.Equal("again", await http.DoGet());
+                Assert.Equal("def", http.RespCookies.GetValue("sid"));
             }
         });
 
@@ -65,8 +69,8 @@ namespace Tests
                 Assert.Equal(3, json.GetValue<int>("n"));
                 Assert.Equal("x", json.GetValue<string>("s"));
 
-                await new LightHttp(site.Url + "api").DoPostForm(new Dictionary<string, object> { { "a", 1 }, { "b", "two" } });
-                Assert.Equal("a=1&b=two", site.Last.Text);
+                await new LightHttp(site.Url + "api").DoPostForm(new Dictionary<string, object> { { "a", 1 }, { "b", "two" }, { "c", "x&y=1+中 z" } });
+                Assert.Equal("a=1&b=two&c=x%26y%3D1%2B%E4%B8%AD+z", site.Last.Text);
                 Assert.StartsWith(LightHttp.MimeType_Form, site.Last.ContentType);
 
                 await new LightHttp(site.Url + "api").DoPostFile(new Dictionary<string, object> { { "k", "v" } }, new List<FileItem> { new FileItem("pic", Png) });

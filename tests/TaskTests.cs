@@ -113,6 +113,25 @@ namespace Tests
             Assert.False(second.Started);
             Assert.True(pool.IsFinished);
             await first.WaitEnd(); // already ended: returns at once
+
+            // a pool driven again keeps no handler of an earlier wait, and never starts a task interrupted while it waited
+            var again = new TaskPool();
+            for (int i = 0; i < 2; i++)
+            {
+                again.AddTask(new TaskMethod { Method = () => Task.Delay(10) });
+                await again.AwaitDrive();
+            }
+            Assert.Null(again.OnEnded);
+            var running = new Gate();
+            var cancelled = new Gate();
+            again.AddTask(running);
+            again.AddTask(cancelled);
+            var drive = again.AwaitDrive();
+            while (!running.Started) await Task.Delay(10);
+            await cancelled.Interrupt();
+            running.Open.SetResult(true);
+            await drive;
+            Assert.False(cancelled.Started);
         });
 
         [Fact]

@@ -251,6 +251,8 @@ namespace Base.Http
 
         protected virtual async Task ExecuteTask(Action_1 onFinish = null)
         {
+            _RespCookies = null;
+            _RespHeaders = null;
             try
             {
                 Response = await Client.ExecuteTaskAsync(Request);
@@ -258,6 +260,7 @@ namespace Base.Http
             catch (Exception ex)
             {
                 GLogger.Exception(ex.ToString());
+                Response = new RestResponse { Request = Request, ResponseStatus = ResponseStatus.Error, ErrorMessage = ex.Message, ErrorException = ex };
             }
 
             if (Response.StatusCode != HttpStatusCode.OK)
@@ -329,7 +332,7 @@ namespace Base.Http
             SetContentType(MimeType_Form);
             List<string> arr = new List<string>();
             if (param != null)
-                foreach (var item in param) arr.Add(string.Format("{0}={1}", item.Key, item.Value));
+                foreach (var item in param) arr.Add(string.Format("{0}={1}", WebUtility.UrlEncode(item.Key), WebUtility.UrlEncode(Convert.ToString(item.Value))));
             string content = string.Join("&", arr.ToArray());
             return DoPost(content, onFinish);
         }
@@ -403,7 +406,7 @@ namespace Base.Http
             });
             try
             {
-                WebClient wclient = new WebClient();
+                using WebClient wclient = new WebClient();
                 wclient.DownloadProgressChanged += progressHandler;
                 wclient.DownloadFileCompleted += finishHandler;
                 await wclient.DownloadFileTaskAsync(TargetUrl, filePath);

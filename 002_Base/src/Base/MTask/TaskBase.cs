@@ -33,6 +33,7 @@ namespace Base.MTask
         protected TaskPool DependTaskPool { get; private set; } = new TaskPool(1, true);
         internal void Start()
         {
+            if (IsKilled) return;
             DoReady();
             OnReady?.Invoke(this);
             if (Delay <= 0)

@@ -156,8 +156,10 @@ namespace Base.MTask
 
             var sema = new SemaphoreSlim(1, 1);
             sema.Wait();
-            OnEnded += (t) => { try { sema.Release(); } catch { } };
+            Action_1 release = (t) => { try { sema.Release(); } catch { } };
+            OnEnded += release;
             await sema.WaitAsync();
+            OnEnded -= release;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using AppBase.Common;
 using Base;
 using Base.Http;
@@ -57,7 +56,7 @@ namespace Logic.Api
 			param["sign"] = Encrypter.md5(signSource).ToUpper();
 
 			var http = new LightHttp(Router);
-			string content = await http.DoPostForm(param.ToDictionary(p => p.Key, p => (object)HttpUtility.UrlEncode(p.Value)));
+			string content = await http.DoPostForm(param.ToDictionary(p => p.Key, p => (object)p.Value));
 			JObject j_obj;
 			try
 			{
